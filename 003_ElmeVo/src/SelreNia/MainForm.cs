@@ -473,7 +473,7 @@ namespace SelreNia
         {
           if (scd.nSV > 0)
           {
-            foreach (GuDspRec gpu in par.Rec.c)
+            foreach (SChassisRec gpu in par.Rec.c)
             {
               if (gpu.IsGPU) // Only GPU chassis carry SV streams
               {

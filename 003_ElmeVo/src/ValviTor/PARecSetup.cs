@@ -1,7 +1,5 @@
 using AppDSP_PC;
 using ElmeVo;
-using Ini;
-using Ini.Xml;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

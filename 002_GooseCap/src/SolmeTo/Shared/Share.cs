@@ -16,6 +16,9 @@ using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.IO.Compression;
+using QuaneBex;
+using ElvoVo;
+using ElmeVo;
 
 namespace SolmeTo.Shared
 {

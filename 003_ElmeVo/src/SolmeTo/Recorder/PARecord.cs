@@ -6,6 +6,9 @@ using System.Linq;
 using System.Runtime.InteropServices;
 
 using SolmeTo.Shared;
+using ValviTor;
+using ElmeVo;
+using Share = SolmeTo.Shared.Share;
 
 namespace SolmeTo.Recorder
 {
