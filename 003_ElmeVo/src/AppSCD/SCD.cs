@@ -402,8 +402,8 @@ namespace AppSCD
                     // listing several selected names is counted once.
                     if (sv.subscribing)     // prevent multi IEDName subscriptions for each IEDName
                         continue;
-                    // Leaves the reader past this element's end tag.
-                    string iedName = reader.ReadElementContentAsString(); //skips close element tag
+                    // Leaves the reader on this element's end tag.
+                    string iedName = reader.ReadString(); //stops on close element tag
                     foreach (var selfName in SelfIEDNames)
                     {
                         if (iedName == selfName)
@@ -446,7 +446,7 @@ namespace AppSCD
                 {
                     if (goose.subscribing)     // prevent multi IEDName subscriptions for each IEDName
                         continue; //to next IEDName
-                    string iedName = reader.ReadElementContentAsString(); //skips close element tag
+                    string iedName = reader.ReadString(); //stops on close element tag
                     foreach (var selfName in SelfIEDNames)
                     {
                         if (iedName == selfName)

@@ -787,7 +787,7 @@ namespace SelreNia
                               {
                                 if (reader.IsStartElement() && reader.Name == "IEDName")
                                 {
-                                  string iedName_out = reader.ReadElementContentAsString();
+                                  string iedName_out = reader.ReadString();
                                   if (!IEDNames.Contains(iedName_out)) IEDNames.Add(iedName_out);
                                 }
                                 if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "GSEControl") break;
@@ -801,7 +801,7 @@ namespace SelreNia
 
                                 if (reader.IsStartElement() && reader.Name == "IEDName")
                                 {
-                                  string iedName_out = reader.ReadElementContentAsString();
+                                  string iedName_out = reader.ReadString();
                                   if (!IEDNames.Contains(iedName_out)) IEDNames.Add(iedName_out);
                                 }
                                 if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "SampledValueControl") break;
