@@ -112,7 +112,7 @@ public class MainForm : Form
         // redirect trace output to log display
         Shared.LogTextBox = textBox_Msg;
         // set up trace
-        Shared.Trace = new SolmeTo.Shared.CTrace(Shared.BINDir, const_DefaultTraceFileName, 20, 15, 90, "wri");
+        Shared.Trace = new QuaneBex.CTrace(Shared.BINDir, const_DefaultTraceFileName, 20, 15, 90, "wri");
 
         // Command files left from before start-up are consumed here. A Clos found now makes a
         // later close shut the service down instead of hiding.
@@ -205,7 +205,7 @@ public class MainForm : Form
                 $"  PQ Flag Weekly Summary: {m_service.NFilesPQWeeklyFlg} weekly records";
 
             Shared.WriteToTrace(settingsInfo, false);
-            Shared.WriteLine("AppHelper V3.4.8", addToTrace: false);
+            Shared.WriteLine("AppHelper V3.4.8", isTrace: false);
         }
     }
 
@@ -229,7 +229,7 @@ public class MainForm : Form
         }
         catch (Exception ex)
         {
-            Shared.WriteExceptionMessage(ex, calledFrom: nameof(MainFormInit));
+            Shared.WriteExceptionMessage(ex, caller: nameof(MainFormInit));
             return -1;
         }
         finally
@@ -434,7 +434,7 @@ public class MainForm : Form
         }
         catch (Exception ex)
         {
-            Shared.WriteExceptionMessage(ex, nameof(TaskEvery1Second), calledFrom: nameof(TaskEvery1Second));
+            Shared.WriteExceptionMessage(ex, nameof(TaskEvery1Second), caller: nameof(TaskEvery1Second));
         }
     }
 
@@ -449,7 +449,7 @@ public class MainForm : Form
         }
         catch (Exception ex)
         {
-            Shared.WriteExceptionMessage(ex, nameof(TaskEvery10Minutes), calledFrom: nameof(TaskEvery10Minutes));
+            Shared.WriteExceptionMessage(ex, nameof(TaskEvery10Minutes), caller: nameof(TaskEvery10Minutes));
         }
     }
 
@@ -543,7 +543,7 @@ public class MainForm : Form
         {
             // Returning false leaves DoneDailyTaskToday clear, so the task is tried again at the
             // next 10-minute boundary while the hour is still 5.
-            Shared.WriteExceptionMessage(ex, nameof(TaskEveryDay), calledFrom: nameof(TaskEveryDay));
+            Shared.WriteExceptionMessage(ex, nameof(TaskEveryDay), caller: nameof(TaskEveryDay));
             return false;
         }
     }
@@ -569,7 +569,7 @@ public class MainForm : Form
     /// </summary>
     private void snapShotMemoryToolStripMenuItem_Click(object sender, EventArgs e)
     {
-        Shared.WriteLine("Memory snapshot saved.", addToTrace: false);
+        Shared.WriteLine("Memory snapshot saved.", isTrace: false);
         m_service.SnapShotMemoryUsage(m_service.MemoryTrace);
     }
 

@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using SolmeTo.Recorder;
 using SolmeTo.Shared;
+using AppDSP_PC;
+using ElvoVo;
+using ElmeVo;
+using Share = SolmeTo.Shared.Share;
 
 namespace SolmeTo.PowerQuality.Flags
 {
@@ -230,7 +234,7 @@ namespace SolmeTo.PowerQuality.Flags
                 {
                     if (p.Type == PqPointType.RecState)
                     {
-                        string timeString = p.RecPoint.Time.TimeSpanToDateTimeString();
+                        string timeString = AppMath.TimeSpanToDateTimeString(p.RecPoint.Time);
                         string localTimeCode = Share.TimeCodeToString(p.RecPoint.TimeCode);
                         string state = p.RecPoint.State == RecState.Start ? "Start" : "Stop";
 
@@ -238,18 +242,18 @@ namespace SolmeTo.PowerQuality.Flags
                     }
                     else
                     {
-                        string timeString = p.FlagPoint.Time.TimeSpanToDateTimeString();
+                        string timeString = AppMath.TimeSpanToDateTimeString(p.FlagPoint.Time);
                         string localTimeCode = Share.TimeCodeToString(p.FlagPoint.TimeCode);
 
                         if (p.Type == PqPointType.PqAnCh)
                         {
                             int ch = p.ChannelNumber;
-                            writer.WriteLine($"{timeString},{localTimeCode},A{ch},{p.FlagPoint.Sync}," + SolmeTo.Recorder.DSP_PC.PqFlagStateChar[(int)p.FlagPoint.State] + $",\"{_Par.Rec.a[ch - 1].adesc}\"");
+                            writer.WriteLine($"{timeString},{localTimeCode},A{ch},{p.FlagPoint.Sync}," + DSP_PC.PqFlagStateChar[(int)p.FlagPoint.State] + $",\"{_Par.Rec.a[ch - 1].adesc}\"");
                         }
                         else if (p.Type == PqPointType.PqLine)
                         {
                             int ch = p.ChannelNumber;
-                            writer.WriteLine($"{timeString},{localTimeCode},L{ch},{p.FlagPoint.Sync}," + SolmeTo.Recorder.DSP_PC.PqFlagStateChar[(int)p.FlagPoint.State] + $",\"{_Par.Rec.pql[ch - 1].LineName}\"");
+                            writer.WriteLine($"{timeString},{localTimeCode},L{ch},{p.FlagPoint.Sync}," + DSP_PC.PqFlagStateChar[(int)p.FlagPoint.State] + $",\"{_Par.Rec.pql[ch - 1].LineName}\"");
                         }
                     }
                 }
@@ -264,8 +268,8 @@ namespace SolmeTo.PowerQuality.Flags
                     if (pqFlagPointEnd[i] == null) continue;
                     int channel = PqFlagAn[i];
                     PqFlagPoint f = pqFlagPointEnd[i].FlagPoint;
-                    writer.WriteLine($"EOD,A{channel},{f.Time.TimeSpanToDateTimeString()},{Share.TimeCodeToString(f.TimeCode)}," +
-                                     $"{f.Sync},{SolmeTo.Recorder.DSP_PC.PqFlagStateChar[(int)f.State]},\"{_Par.Rec.a[channel - 1].adesc}\"");
+                    writer.WriteLine($"EOD,A{channel},{AppMath.TimeSpanToDateTimeString(f.Time)},{Share.TimeCodeToString(f.TimeCode)}," +
+                                     $"{f.Sync},{DSP_PC.PqFlagStateChar[(int)f.State]},\"{_Par.Rec.a[channel - 1].adesc}\"");
                     // A pending dip still held back is written as a second EOD row after the last
                     // saved point. ProcessEOD reads the first row of a channel as the saved point
                     // and the next as the held-back one.
@@ -274,8 +278,8 @@ namespace SolmeTo.PowerQuality.Flags
                         f = pqFlagPoint1[i].FlagPoint;
                         if (f.State == PQ_STATE.PQ_DIP_PENDING)
                         {
-                            writer.WriteLine($"EOD,A{channel},{f.Time.TimeSpanToDateTimeString()},{Share.TimeCodeToString(f.TimeCode)}," +
-                                             $"{f.Sync},{SolmeTo.Recorder.DSP_PC.PqFlagStateChar[(int)PQ_STATE.PQ_DIP_PENDING]},\"{_Par.Rec.a[channel - 1].adesc}\"");
+                            writer.WriteLine($"EOD,A{channel},{AppMath.TimeSpanToDateTimeString(f.Time)},{Share.TimeCodeToString(f.TimeCode)}," +
+                                             $"{f.Sync},{DSP_PC.PqFlagStateChar[(int)PQ_STATE.PQ_DIP_PENDING]},\"{_Par.Rec.a[channel - 1].adesc}\"");
                         }
                     }
                 }
@@ -286,8 +290,8 @@ namespace SolmeTo.PowerQuality.Flags
                     if (PqLineFlagPoints[i] == null || PqLineFlagPoints[i].Count == 0) continue;
                     int channel = i + 1;
                     PqFlagPoint f = PqLineFlagPoints[i][PqLineFlagPoints[i].Count - 1];
-                    writer.WriteLine($"EOD,L{channel},{f.Time.TimeSpanToDateTimeString()},{Share.TimeCodeToString(f.TimeCode)}," +
-                                     $"{f.Sync},{SolmeTo.Recorder.DSP_PC.PqFlagStateChar[(int)f.State]},\"{_Par.Rec.pql[i].LineName}\"");
+                    writer.WriteLine($"EOD,L{channel},{AppMath.TimeSpanToDateTimeString(f.Time)},{Share.TimeCodeToString(f.TimeCode)}," +
+                                     $"{f.Sync},{DSP_PC.PqFlagStateChar[(int)f.State]},\"{_Par.Rec.pql[i].LineName}\"");
                 }
             }
         }
@@ -324,7 +328,7 @@ namespace SolmeTo.PowerQuality.Flags
                     int localTimeCode = Share.ParseTimeCode(words[3]);
                     char sync = words[4].Length > 0 ? words[4][0] : '-';
                     char stateStr = words[5].Length > 0 ? words[5][0] : '-';
-                    PQ_STATE state = SolmeTo.Recorder.DSP_PC.GetPqState(stateStr);
+                    PQ_STATE state = DSP_PC.GetPqState(stateStr);
 
                     switch (channelStr[0])
                     {
@@ -786,7 +790,7 @@ namespace SolmeTo.PowerQuality.Flags
                 int indexB = PqFlagIndexOfAn[pqPhsAn[1]];
                 int indexC = PqFlagIndexOfAn[pqPhsAn[2]];
 
-                PQ_STATE newLinePqState = SolmeTo.Recorder.DSP_PC.PqLineState(
+                PQ_STATE newLinePqState = DSP_PC.PqLineState(
                         _anFlagState[indexA],
                         _anFlagState[indexB],
                         _anFlagState[indexC]);
@@ -879,7 +883,7 @@ namespace SolmeTo.PowerQuality.Flags
                                     char sync = words[3].Length == 1 ? words[3][0] : '-';
                                     char stateStr = words[4].Length == 1 ? words[4][0] : '-';
 
-                                    PQ_STATE state = SolmeTo.Recorder.DSP_PC.GetPqState(stateStr);
+                                    PQ_STATE state = DSP_PC.GetPqState(stateStr);
                                     if (state == PQ_STATE.PQ_NONE)
                                     {
                                         Share.WriteToTrace("ReadRawPqFlag - invalid state: " + line);
@@ -1452,7 +1456,7 @@ namespace SolmeTo.PowerQuality.Flags
                                     }
                                     char sync = words[3].Length == 1 ? words[3][0] : '-';
                                     char stateStr = words[4].Length == 1 ? words[4][0] : '-';
-                                    PQ_STATE state = SolmeTo.Recorder.DSP_PC.GetPqState(stateStr);
+                                    PQ_STATE state = DSP_PC.GetPqState(stateStr);
                                     if(state == PQ_STATE.PQ_NONE)
                                     {
                                         Share.WriteToTrace("AddSumPqFlag - invalid state: " + line);
@@ -1488,7 +1492,7 @@ namespace SolmeTo.PowerQuality.Flags
                                     }
                                     char sync = words[3].Length == 1 ? words[3][0] : '-';
                                     char stateStr = words[4].Length == 1 ? words[4][0] : '-';
-                                    PQ_STATE state = SolmeTo.Recorder.DSP_PC.GetPqState(stateStr);
+                                    PQ_STATE state = DSP_PC.GetPqState(stateStr);
                                     if (state == PQ_STATE.PQ_NONE)
                                     {
                                         Share.WriteToTrace("AddSumPqFlag - Line-Group invalid state: " + line);
@@ -1656,7 +1660,7 @@ namespace SolmeTo.PowerQuality.Flags
                     endTime = Share.TimeCodeToString(next.TimeCode);
                 }
                 char sync = cur.Sync;
-                char state = SolmeTo.Recorder.DSP_PC.PqFlagStateChar[(int)cur.State];
+                char state = DSP_PC.PqFlagStateChar[(int)cur.State];
                 writer.WriteLine($"{channel},\"{desc}\",{startDate},{startTime},{endDate},{endTime},{sync},{state}");
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using SolmeTo.Recorder;
+using AppDSP_PC;
 
 namespace SolmeTo.PowerQuality.Flags
 {

@@ -1,4 +1,6 @@
 using SolmeTo.Shared;
+using ElvoVo;
+using StringExtensions = ElmeVo.StringExtensions;
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;

@@ -64,7 +64,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
                                   HarReport.HarmonicType chType, Limits.StandardType standard,
                                   bool isCheckDuplicatRow = false) {
             if (!TryGetTnAn(tnAnStr, out int tn, out int an)) {
-                _ = Share.WriteLine("ReportData.AddChannelRow: Invalid channel key: " + tnAnStr, isError: true);
+                Share.WriteLine("ReportData.AddChannelRow: Invalid channel key: " + tnAnStr, isError: true);
             } else AddChannelRow(tn, an, tnAnStr, row, link, header, chType, standard, isCheckDuplicatRow);
         }
 
@@ -116,12 +116,12 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
             if (link == null) {  // no link data
                 link = new string[row.Length];
             } else if (row.Length != link.Length) {
-                _ = Share.WriteLine("ReportData.AddChannel: row.Length != link.Length.", isError: true);
+                Share.WriteLine("ReportData.AddChannel: row.Length != link.Length.", isError: true);
                 return; // Data mismatch
             }
             
             if (!TryGetTnAn(tnAnStr, out int tn, out int an)) {
-                _ = Share.WriteLine("ReportData.AddChannel: Invalid channel key: " + tnAnStr, isError: true);
+                Share.WriteLine("ReportData.AddChannel: Invalid channel key: " + tnAnStr, isError: true);
                 return;
             }
 
@@ -175,11 +175,11 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
             tn = 0; an = 0;
             // Required minimum length
             if (string.IsNullOrEmpty(tnAnStr) || tnAnStr.Length < 4) {
-                _ = Share.WriteLine("ReportData2.GetChannelKey: Input is null or too short.", isError: true);
+                Share.WriteLine("ReportData2.GetChannelKey: Input is null or too short.", isError: true);
                 return false;
             }
             if (tnAnStr[0] != 'T') {
-                _ = Share.WriteLine("ReportData2.GetChannelKey: Not start with T.", isError: true);
+                Share.WriteLine("ReportData2.GetChannelKey: Not start with T.", isError: true);
                 return false;
             }
             
@@ -198,7 +198,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
                 if ((uint)d <= 9u) {
                     tn = tn * 10 + d;
                 } else {
-                    _ = Share.WriteLine("ReportData2.GetChannelKey: Invalid character in T number.", isError: true);
+                    Share.WriteLine("ReportData2.GetChannelKey: Invalid character in T number.", isError: true);
                     return false; // Invalid character in T number
                 } 
             }
@@ -209,7 +209,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
                 if ((uint)d <= 9u) {
                     an = an * 10 + d;
                 } else {
-                    _ = Share.WriteLine("ReportData2.GetChannelKey: Invalid character in A number.", isError: true);
+                    Share.WriteLine("ReportData2.GetChannelKey: Invalid character in A number.", isError: true);
                     return false; // Invalid character in A number
                 }
             }

@@ -356,7 +356,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
             // Without header cells the whole section is skipped and the section index is not used
             // up.
             if (tableHeaderCell == null) {
-                _ = Share.WriteLine("HtmlReport.AddReport: tableHeaderCell is null. Report section not added.", isError: true);
+                Share.WriteLine("HtmlReport.AddReport: tableHeaderCell is null. Report section not added.", isError: true);
                 return;
             }
             // The ids table{n}, notes{n} and ntsEx{n} share this index, which lets the page script

@@ -1,5 +1,6 @@
 using System;
 using SolmeTo.Shared;
+using ElmeVo;
 
 namespace SolmeTo.PowerQuality.Reporting.Html {
     /// <summary>
