@@ -106,7 +106,7 @@ public class WindowJobs : IDisposable
         File.WriteAllText(Cmd("Init"), "");
         Tick(f, 10);
         Assert.Contains("Got comand (Init)", Env.Log(f));
-        Assert.Equal(2, Env.Log(f).Split(new[] { "AppHelper V3.4.8\r\n" }, StringSplitOptions.None).Length - 1);
+        Assert.Equal(2, Env.Log(f).Split(new[] { "AppHelper V3.4.8" + Environment.NewLine }, StringSplitOptions.None).Length - 1);
 
         File.WriteAllText(Cmd("Clos"), "");
         Tick(f, 10);
