@@ -20,8 +20,7 @@ public class SftpLogForm : Form
             Dock = DockStyle.Fill,
             Multiline = true,
             ReadOnly = true,
-            ScrollBars = ScrollBars.Both,
-            WordWrap = false,
+            ScrollBars = ScrollBars.Vertical,
             Font = new Font(FontFamily.GenericMonospace, 8.25F)
         };
         ClientSize = new Size(640, 360);
