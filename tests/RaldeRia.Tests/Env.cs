@@ -23,6 +23,7 @@ sealed class Env : IDisposable
         File.Copy(Path.Combine(BaseDir, "Sample", "R01.par"), Path.Combine(Setup, "R01.par"));
         SolmeTo.Shared.Share.IsShareAskClosing = false;
         SolmeTo.Shared.Share.LogTextBox = null;
+        SolmeTo.Shared.Share.Trace = null;
     }
 
     public string Inf(string extra = "") =>
