@@ -49,6 +49,8 @@ namespace GSF.PQDIF.Logical
 
         public static string ToName(Guid id)
         {
+            if (id == Guid.Empty)
+                return "None";
             lock (Names)
                 return Names.TryGetValue(id, out string name) ? name : id.ToString();
         }
