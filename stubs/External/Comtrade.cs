@@ -11,11 +11,10 @@ namespace GSF.COMTRADE
     public class AnalogChannel
     {
         public string Name { get; set; }
-        public string PhaseID { get; set; }
         public string CircuitComponent { get; set; }
         public string Units { get; set; }
-        public double Multiplier { get; set; } = 1.0;
-        public double Adder { get; set; }
+        internal double Multiplier { get; set; } = 1.0;
+        internal double Adder { get; set; }
         public double PrimaryRatio { get; set; } = 1.0;
         public double SecondaryRatio { get; set; } = 1.0;
     }
@@ -23,7 +22,7 @@ namespace GSF.COMTRADE
     public class SampleRate
     {
         public double Rate { get; set; }
-        public long EndSample { get; set; }
+        internal long EndSample { get; set; }
     }
 
     public struct Timestamp
@@ -35,7 +34,7 @@ namespace GSF.COMTRADE
     /// <summary>
     /// The cfg file. Lines: station,id[,rev year] / TT,##A,##D / one line per analog then digital
     /// channel / line frequency / nrates / rate,endsamp per rate (one "0,endsamp" line when nrates
-    /// is 0) / start time / trigger time / file type / time multiplier (optional).
+    /// is 0) / start time / trigger time / file type, then lines this reader does not need.
     /// </summary>
     public class Schema
     {
@@ -49,8 +48,6 @@ namespace GSF.COMTRADE
             int n = 0;
 
             string[] header = Fields(lines[n++]);
-            StationName = header[0];
-            DeviceID = header.Length > 1 ? header[1] : "";
             Version = header.Length > 2 && header[2].Length > 0 ? int.Parse(header[2], CultureInfo.InvariantCulture) : 1991;
 
             string[] counts = Fields(lines[n++]);
@@ -67,7 +64,6 @@ namespace GSF.COMTRADE
                 AnalogChannels[i] = new AnalogChannel
                 {
                     Name = Field(f, 1),
-                    PhaseID = Field(f, 2),
                     CircuitComponent = Field(f, 3),
                     Units = Field(f, 4),
                     Multiplier = Number(f, 5, 1.0),
@@ -92,25 +88,20 @@ namespace GSF.COMTRADE
             TotalSamples = SampleRates[SampleRates.Length - 1].EndSample;
 
             StartTime = ParseTime(lines[n++]);
-            TriggerTime = ParseTime(lines[n++]);
+            n++; // trigger time
             FileType = lines[n++].Trim().ToUpperInvariant();
             if (FileType != "ASCII" && FileType != "BINARY" && FileType != "BINARY32" && FileType != "FLOAT32")
                 throw new InvalidDataException("Unknown data file type: " + FileType);
-            TimeFactor = n < lines.Length ? Number(Fields(lines[n]), 0, 1.0) : 1.0;
         }
 
-        public string StationName { get; }
-        public string DeviceID { get; }
-        public int Version { get; }
+        internal int Version { get; }
         public AnalogChannel[] AnalogChannels { get; }
-        public int DigitalChannelCount { get; }
+        internal int DigitalChannelCount { get; }
         public double NominalFrequency { get; }
         public SampleRate[] SampleRates { get; }
         public long TotalSamples { get; }
         public Timestamp StartTime { get; }
-        public Timestamp TriggerTime { get; }
-        public string FileType { get; }
-        public double TimeFactor { get; }
+        internal string FileType { get; }
 
         /// <summary>Digital states are packed 16 to a word in binary dat files.</summary>
         internal int DigitalWords => (DigitalChannelCount + 15) / 16;
@@ -149,8 +140,9 @@ namespace GSF.COMTRADE
     }
 
     /// <summary>
-    /// Reads the dat file one sample at a time. Values holds the analog values (a * x + b from the
-    /// cfg) followed by one 0/1 value per digital channel.
+    /// Reads the dat file one sample at a time, skipping its sample number and time stamp. Values
+    /// holds the analog values (a * x + b from the cfg) followed by one 0/1 value per digital
+    /// channel.
     /// </summary>
     public class Parser : IDisposable
     {
@@ -163,10 +155,6 @@ namespace GSF.COMTRADE
         public string FileName { get; set; }
 
         public double[] Values { get; private set; }
-
-        public long SampleNumber { get; private set; }
-
-        public long TimeStamp { get; private set; }
 
         public void OpenFiles()
         {
@@ -195,8 +183,6 @@ namespace GSF.COMTRADE
                 } while (line.Trim().Length == 0);
 
                 string[] f = line.Split(',');
-                SampleNumber = long.Parse(f[0].Trim(), CultureInfo.InvariantCulture);
-                TimeStamp = f[1].Trim().Length > 0 ? long.Parse(f[1].Trim(), CultureInfo.InvariantCulture) : 0;
                 for (int i = 0; i < nAnalog; i++)
                     raw[i] = double.Parse(f[2 + i].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture);
                 for (int i = 0; i < digital.Length; i++)
@@ -210,8 +196,6 @@ namespace GSF.COMTRADE
                 if (row.Length < rowSize)
                     return false;
 
-                SampleNumber = BitConverter.ToUInt32(row, 0);
-                TimeStamp = BitConverter.ToUInt32(row, 4);
                 for (int i = 0; i < nAnalog; i++)
                 {
                     int offset = 8 + valueSize * i;

@@ -29,10 +29,10 @@ namespace GSF.PQDIF.Logical
     public enum TriggerMethod { None, Channel, Periodic }
 
     /// <summary>
-    /// Named identifiers. The stand-in makes each one from its name, and the writer prints the
-    /// name back.
+    /// The stand-in makes each identifier below from its name, and the writer prints the name
+    /// back.
     /// </summary>
-    public static class Identifiers
+    internal static class Identifiers
     {
         private static readonly Dictionary<Guid, string> Names = new Dictionary<Guid, string>();
 
@@ -47,7 +47,7 @@ namespace GSF.PQDIF.Logical
             }
         }
 
-        public static string ToName(Guid id)
+        internal static string ToName(Guid id)
         {
             if (id == Guid.Empty)
                 return "None";
@@ -113,7 +113,7 @@ namespace GSF.PQDIF.Logical
         public Phase Phase { get; set; }
         public QuantityMeasured QuantityMeasured { get; set; }
         public Guid QuantityTypeID { get; set; }
-        public List<SeriesDefinition> SeriesDefinitions { get; } = new List<SeriesDefinition>();
+        internal List<SeriesDefinition> SeriesDefinitions { get; } = new List<SeriesDefinition>();
 
         public SeriesDefinition AddNewSeriesDefinition()
         {
@@ -127,7 +127,7 @@ namespace GSF.PQDIF.Logical
     {
         public static DataSourceRecord CreateDataSourceRecord(string name) => new DataSourceRecord { Name = name };
 
-        public string Name { get; set; }
+        internal string Name { get; set; }
         public List<ChannelDefinition> ChannelDefinitions { get; } = new List<ChannelDefinition>();
 
         public ChannelDefinition AddNewChannelDefinition()
@@ -140,7 +140,7 @@ namespace GSF.PQDIF.Logical
 
     public class ChannelSetting
     {
-        public ChannelDefinition ChannelDefinition { get; set; }
+        internal ChannelDefinition ChannelDefinition { get; set; }
         public double XDMonitorSideRatio { get; set; }
         public double XDSystemSideRatio { get; set; }
     }
@@ -152,7 +152,7 @@ namespace GSF.PQDIF.Logical
         public bool UseTransducer { get; set; }
         public bool UseCalibration { get; set; }
         public double NominalFrequency { get; set; }
-        public List<ChannelSetting> ChannelSettings { get; } = new List<ChannelSetting>();
+        internal List<ChannelSetting> ChannelSettings { get; } = new List<ChannelSetting>();
 
         public ChannelSetting AddNewChannelSetting(ChannelDefinition channelDefinition)
         {
@@ -165,10 +165,10 @@ namespace GSF.PQDIF.Logical
     public class SeriesInstance
     {
         /// <summary>Increment storage: Start, Count and Increment describe the values.</summary>
-        public double Start { get; private set; }
-        public int Count { get; private set; }
-        public double Increment { get; private set; }
-        public IList<object> Values { get; private set; }
+        internal double Start { get; private set; }
+        internal int Count { get; private set; }
+        internal double Increment { get; private set; }
+        internal IList<object> Values { get; private set; }
 
         public void SetValues(double start, int count, double increment)
         {
@@ -187,8 +187,8 @@ namespace GSF.PQDIF.Logical
 
     public class ChannelInstance
     {
-        public ChannelDefinition Definition { get; set; }
-        public List<SeriesInstance> SeriesInstances { get; } = new List<SeriesInstance>();
+        internal ChannelDefinition Definition { get; set; }
+        internal List<SeriesInstance> SeriesInstances { get; } = new List<SeriesInstance>();
 
         public SeriesInstance AddNewSeriesInstance()
         {
@@ -203,13 +203,13 @@ namespace GSF.PQDIF.Logical
         public static ObservationRecord CreateObservationRecord(DataSourceRecord dataSource, MonitorSettingsRecord monitorSettings)
             => new ObservationRecord { DataSource = dataSource, Settings = monitorSettings };
 
-        public DataSourceRecord DataSource { get; private set; }
-        public MonitorSettingsRecord Settings { get; private set; }
+        internal DataSourceRecord DataSource { get; private set; }
+        internal MonitorSettingsRecord Settings { get; private set; }
         public string Name { get; set; }
         public DateTime StartTime { get; set; }
         public DateTime TimeTriggered { get; set; }
         public TriggerMethod TriggerMethod { get; set; }
-        public List<ChannelInstance> ChannelInstances { get; } = new List<ChannelInstance>();
+        internal List<ChannelInstance> ChannelInstances { get; } = new List<ChannelInstance>();
 
         public ChannelInstance AddNewChannelInstance(ChannelDefinition channelDefinition)
         {

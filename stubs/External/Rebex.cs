@@ -54,15 +54,15 @@ namespace Rebex.IO.FileSystem
             Type = type;
         }
 
-        public string RootPath { get; }
+        internal string RootPath { get; }
 
-        public FileSystemType Type { get; }
+        internal FileSystemType Type { get; }
     }
 
     /// <summary>A virtual tree whose folders are other providers mounted at virtual paths.</summary>
     public class MountCapableFileSystemProvider : FileSystemProvider
     {
-        public Dictionary<string, FileSystemProvider> Mounts { get; } = new Dictionary<string, FileSystemProvider>();
+        internal Dictionary<string, FileSystemProvider> Mounts { get; } = new Dictionary<string, FileSystemProvider>();
 
         public void Mount(string virtualPath, FileSystemProvider provider)
         {
@@ -150,11 +150,11 @@ namespace Rebex.Net.Servers
             Password = password;
         }
 
-        public string Name { get; }
+        internal string Name { get; }
 
-        public string Password { get; }
+        internal string Password { get; }
 
-        public FileSystemProvider FileSystem { get; private set; }
+        internal FileSystemProvider FileSystem { get; private set; }
 
         public void SetFileSystem(FileSystemProvider fileSystem, string virtualRoot)
         {
@@ -205,7 +205,7 @@ namespace Rebex.Net.Servers
 
         public string FullPath { get; set; }
 
-        public FileSystemOperation Allowed { get; private set; }
+        internal FileSystemOperation Allowed { get; private set; }
 
         public void Allow(FileSystemOperation operations)
         {
