@@ -11,11 +11,11 @@ namespace SolmeTo.Recorder.Comm.SFTP
     internal sealed class SftpService
     {
         private readonly object _sync = new object();
-        private AppSftpServer _server;
+        private readonly AppSftpServer _server = new AppSftpServer();
         private Func<AppSftpServerOptions> _optionsFactory;
 
         /// <summary>
-        /// Stops any running server, then builds the options and starts a new one. Returns 0 when
+        /// Stops any running server, then builds the options and starts it again. Returns 0 when
         /// the server runs and 1 when it could not start; the reason goes to SftpLog and the trace.
         /// </summary>
         public int Initialize(Func<AppSftpServerOptions> optionsFactory)
@@ -26,9 +26,7 @@ namespace SolmeTo.Recorder.Comm.SFTP
 
                 try
                 {
-                    AppSftpServerOptions options = optionsFactory();
-                    _server = new AppSftpServer();
-                    _server.Start(options);
+                    _server.Start(optionsFactory());
                     _optionsFactory = optionsFactory;
                     NetworkChange.NetworkAddressChanged += OnNetworkAddressChanged;
 
@@ -39,9 +37,8 @@ namespace SolmeTo.Recorder.Comm.SFTP
                 }
                 catch (Exception ex)
                 {
-                    // Start leaves no half-built server: Stop resets whatever it created.
-                    _server?.Stop();
-                    _server = null;
+                    // A Start that threw after binding leaves listeners behind; Stop releases them.
+                    _server.Stop();
                     SftpLog.Add("Error: SFTP server could not start: " + ex.Message);
                     Share.WriteExceptionMessage(ex, "SFTP server could not start");
                     return 1;
@@ -50,27 +47,23 @@ namespace SolmeTo.Recorder.Comm.SFTP
         }
 
         /// <summary>
-        /// Does nothing when no server was started.
+        /// Safe to call when the server was never started.
         /// </summary>
         public void Stop()
         {
             lock (_sync)
             {
-                if (_server is null)
-                    return;
+                bool wasRunning = _server.IsRunning;
 
-                NetworkChange.NetworkAddressChanged -= OnNetworkAddressChanged;
-                _optionsFactory = null;
-
-                try
+                if (_optionsFactory != null)
                 {
-                    _server.Stop();
+                    NetworkChange.NetworkAddressChanged -= OnNetworkAddressChanged;
+                    _optionsFactory = null;
+                }
+
+                _server.Stop();
+                if (wasRunning)
                     SftpLog.Add("SFTP server stopped.");
-                }
-                finally
-                {
-                    _server = null;
-                }
             }
         }
 
@@ -82,7 +75,7 @@ namespace SolmeTo.Recorder.Comm.SFTP
         {
             lock (_sync)
             {
-                if (_server is null || _optionsFactory is null)
+                if (_optionsFactory is null)
                     return;
 
                 try
