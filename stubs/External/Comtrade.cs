@@ -47,8 +47,7 @@ namespace GSF.COMTRADE
             string[] lines = File.ReadAllLines(fileName).Where(line => line.Trim().Length > 0).ToArray();
             int n = 0;
 
-            string[] header = Fields(lines[n++]);
-            Version = header.Length > 2 && header[2].Length > 0 ? int.Parse(header[2], CultureInfo.InvariantCulture) : 1991;
+            n++; // station name, device id, revision year
 
             string[] counts = Fields(lines[n++]);
             int total = Count(counts[0]);
@@ -94,7 +93,6 @@ namespace GSF.COMTRADE
                 throw new InvalidDataException("Unknown data file type: " + FileType);
         }
 
-        internal int Version { get; }
         public AnalogChannel[] AnalogChannels { get; }
         internal int DigitalChannelCount { get; }
         public double NominalFrequency { get; }
@@ -107,18 +105,19 @@ namespace GSF.COMTRADE
         internal int DigitalWords => (DigitalChannelCount + 15) / 16;
 
         /// <summary>
-        /// 1999 and later: dd/mm/yyyy,hh:mm:ss.ssssss; 1991: mm/dd/yy,hh:mm:ss.ssssss. The
-        /// fraction may have any number of digits.
+        /// 1999 and later: dd/mm/yyyy,hh:mm:ss.ssssss; 1991: mm/dd/yy,hh:mm:ss.ssssss, told apart
+        /// by the digits of the year. The fraction may have any number of digits.
         /// </summary>
-        private Timestamp ParseTime(string line)
+        private static Timestamp ParseTime(string line)
         {
             string[] f = Fields(line);
             string[] date = f[0].Split('/');
             string[] time = f[1].Split(':');
-            int day = int.Parse(Version >= 1999 ? date[0] : date[1], CultureInfo.InvariantCulture);
-            int month = int.Parse(Version >= 1999 ? date[1] : date[0], CultureInfo.InvariantCulture);
+            bool isDayFirst = date[2].Length == 4;
+            int day = int.Parse(isDayFirst ? date[0] : date[1], CultureInfo.InvariantCulture);
+            int month = int.Parse(isDayFirst ? date[1] : date[0], CultureInfo.InvariantCulture);
             int year = int.Parse(date[2], CultureInfo.InvariantCulture);
-            if (year < 100)
+            if (!isDayFirst)
                 year += 1900;
             double seconds = double.Parse(time[2], CultureInfo.InvariantCulture);
             DateTime value = new DateTime(year, month, day, int.Parse(time[0], CultureInfo.InvariantCulture), int.Parse(time[1], CultureInfo.InvariantCulture), 0)
