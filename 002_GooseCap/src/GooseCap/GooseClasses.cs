@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Text;
 using System.Collections.Generic;
+using GoosePointType = App.Iec61850.GooseCap.GoosePointType;
 
 namespace GooseCap
 {	public class GooseDevice

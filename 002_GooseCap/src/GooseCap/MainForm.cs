@@ -5,6 +5,10 @@ using System.Windows.Forms;
 using System.Linq;
 using SolmeTo.Shared;
 using SharpPcap;
+using SharpPcap.LibPcap;
+using QuaneBex;
+using static ElmeVo.ListExtensions;
+using AppConst = ElmeVo.AppConst;
 using System.Threading;
 using System.Drawing;
 
@@ -418,9 +422,9 @@ namespace GooseCap
 
                 for (int i = 0; i < CapDeviceList.Count; i++)
                 {
-                    if (CapDeviceList[i].FriendlyName != null )
+                    if (((LibPcapLiveDevice)CapDeviceList[i]).Interface.FriendlyName != null )
                     {
-                        DevListCBox.Items.Add(CapDeviceList[i].FriendlyName);
+                        DevListCBox.Items.Add(((LibPcapLiveDevice)CapDeviceList[i]).Interface.FriendlyName);
                         CboxDevNum.Add(i);
                     }
                 }
@@ -477,11 +481,11 @@ namespace GooseCap
             CapDevice.OnPacketArrival +=
                 new PacketArrivalEventHandler(CapDevicePacketArrival);
             // Open the CapDevice for capturing
-            CapDevice.Open(DeviceMode.Promiscuous);
+            CapDevice.Open(DeviceModes.Promiscuous);
 
             CapDevice.Filter = CapFilter;
 
-            Share.WriteLine("Capture device '" + CapDevice.FriendlyName + "' opened.", false, true);
+            Share.WriteLine("Capture device '" + ((LibPcapLiveDevice)CapDevice).Interface.FriendlyName + "' opened.", false, true);
         }
 
         private void CloseCaptureDevice()
@@ -578,7 +582,7 @@ namespace GooseCap
                 FlipStartStop(true);
                 SaveSelectedDevice();
 
-                Share.WriteLine("Capture started on selected device '" + CapDevice.FriendlyName + "'.", false, true);
+                Share.WriteLine("Capture started on selected device '" + ((LibPcapLiveDevice)CapDevice).Interface.FriendlyName + "'.", false, true);
                 IsGoDeviceStarted = true;
             }
             catch (Exception exc)
@@ -644,11 +648,11 @@ namespace GooseCap
         }
 
 
-        private void CapDevicePacketArrival(Object sender, CaptureEventArgs packet)
+        private void CapDevicePacketArrival(Object sender, PacketCapture packet)
         {
             try
             {
-                GooseFrame currFrame = GooseFrame.Parse(packet.Packet.Data);
+                GooseFrame currFrame = GooseFrame.Parse(packet.GetPacket().Data);
                 char goDataType = '.';
                 char goBitstring = '-';
                 char goNormal = '-';
