@@ -756,15 +756,16 @@ namespace GooseCap
             i = selectedRows_i[i];
 
             // Writing to the filter controls raises their change handlers. The flag turns those
-            // writes into display only, and finally clears it even if a cell value is null.
+            // writes into display only. A row just added may still have null cells (Mono raises
+            // this before the row's values are set); they show as no selection.
             IsSelectionOnly = true;
             try
             {
-                comboBox_normalState.SelectedItem = PntsDgv[1, i].Value.ToString();
-                comboBox_dfrStart.SelectedItem = PntsDgv[2, i].Value.ToString();
-                comboBox_serRun.SelectedItem = PntsDgv[3, i].Value.ToString();
-                comboBox_dataType.SelectedItem = PntsDgv[6, i].Value.ToString();
-                textBox_gooseDescription.Text = PntsDgv[5, i].Value.ToString();
+                comboBox_normalState.SelectedItem = PntsDgv[1, i].Value?.ToString();
+                comboBox_dfrStart.SelectedItem = PntsDgv[2, i].Value?.ToString();
+                comboBox_serRun.SelectedItem = PntsDgv[3, i].Value?.ToString();
+                comboBox_dataType.SelectedItem = PntsDgv[6, i].Value?.ToString();
+                textBox_gooseDescription.Text = PntsDgv[5, i].Value?.ToString();
             }
             finally
             {

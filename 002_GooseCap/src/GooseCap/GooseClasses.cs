@@ -468,7 +468,8 @@ namespace GooseCap
 	}
 
 	public enum GooseFramePointType
-	{	Boolean,
+	{	None,																//Default: a point not yet received differs from any received value.
+		Boolean,
 		Bitstring,
 		Integer,
 		UInteger,
