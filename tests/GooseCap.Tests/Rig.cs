@@ -87,7 +87,7 @@ namespace GooseCap.Tests
             return named.FindIndex(d => d.Name == "lo") + 1;
         }
 
-        public Rig(bool recordInitial = false, bool autoStart = true)
+        public Rig(bool recordInitial = false, bool autoStart = true, Func<string, string> gpar = null)
         {
             string sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sample");
             foreach (var f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
@@ -97,6 +97,8 @@ namespace GooseCap.Tests
                 File.Copy(f, dst);
             }
             File.WriteAllText(Path.Combine(Bin, "Recorder.inf"), $"RecID=1\nSetupPath={Bin}/Setup\nDataPath={Bin}/Data\n");
+            string gparPath = Path.Combine(Bin, "Setup", "R01.gpar");
+            if (gpar != null) File.WriteAllText(gparPath, gpar(File.ReadAllText(gparPath)));
             string inf = Path.Combine(Bin, "Setup", "DefaultCapDevice.inf");
             if (autoStart) File.WriteAllText(inf, $"{LoIndex()}\n5\n3\n");
             else File.Delete(inf);
