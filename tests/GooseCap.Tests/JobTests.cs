@@ -209,6 +209,8 @@ namespace GooseCap.Tests
                 Assert.Contains($"Event recorded: s,{Local(T1)},G1,a,A,-,\"<aR>Breaker trip\"", rig.CaptureLog);
 
                 var log = Priv.Get<TextBox>(rig.Form, "CapMsgBox");
+                Assert.Same(Priv.Get<ContextMenuStrip>(rig.Form, "contextMenuStrip_MainForm"), log.ContextMenuStrip);
+                Assert.Null(log.ContextMenu);                           // Mono's own menu would hide it
                 Status("Some status");
                 Priv.Click(rig.Form, "toolStripMenuItem_ClearStatusLog");
                 Assert.Equal("", log.Text);
@@ -278,6 +280,7 @@ namespace GooseCap.Tests
                     Priv.Click(ed, "saveToolStripMenuItem");
                     Assert.Equal(new[] { "GPAR Saved" }, answer.Shown);
                 }
+                Assert.False(rig.Form.IsDisposed);                       // closing the editor leaves GooseCap running
                 Assert.Equal(original, File.ReadAllText(gpar + ".bak"));
                 Assert.True(File.Exists(Path.Combine(rig.Bin, "Init.gcmd")));
                 var saved = new GooseDevicesCollection(gpar);
@@ -287,7 +290,7 @@ namespace GooseCap.Tests
                 Assert.Equal(new[] { saved[1].CbRef, saved[1].GoId, saved[1].DatSet }, new[] { saved[2].CbRef, saved[2].GoId, saved[2].DatSet });
                 Assert.Equal(saved[1].Points.Select(p => p.Name), saved[2].Points.Select(p => p.Name));
 
-                // Cancel leaves the gpar as it was.
+                // Cancel asks, and leaves the gpar as it was.
                 string before = File.ReadAllText(gpar);
                 Assert.NotSame(ed, PntEditForm.Instance);
                 ed = PntEditForm.Instance;
@@ -297,6 +300,7 @@ namespace GooseCap.Tests
                 using (var answer = new Answer(DialogResult.Yes))
                 {
                     Priv.Click(ed, "cancelToolStripMenuItem");
+                    Assert.Equal(new[] { "Close without saving?" }, answer.Shown);
                     Assert.NotSame(ed, PntEditForm.Instance);
                 }
                 Assert.Equal(before, File.ReadAllText(gpar));

@@ -168,6 +168,8 @@ namespace GooseCap
 
         private void PntsRowsRemoved(object sender, DataGridViewRowsRemovedEventArgs e)
         {
+            // Mono clears the rows while it disposes the grid; then there is nothing to renumber.
+            if (Disposing) return;
             // The G numbers of the rows after a removed row move down, so they are worked out
             // again here.
             NumPntsUpDown.Value = (Decimal)PntsDgv.RowCount;

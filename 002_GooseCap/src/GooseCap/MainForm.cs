@@ -186,6 +186,7 @@ namespace GooseCap
         private MainForm()
         {
             InitializeComponent();
+            CapMsgBox.ContextMenu = ReceivedMsgBox.ContextMenu = null;      // Mono's own text box menu hides contextMenuStrip_MainForm
             CapMainFIFO = new Cap_MainForm_FIFO[BUFFER_SIZE];
             for (int i = 0; i < CapMainFIFO.Length; i++)
                 CapMainFIFO[i] = new Cap_MainForm_FIFO();
