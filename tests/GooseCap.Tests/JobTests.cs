@@ -232,6 +232,7 @@ namespace GooseCap.Tests
                 ed.Show();
                 var tabs = Priv.Get<TabControl>(ed, "TabDevices");
                 Assert.Equal(2, tabs.TabCount);
+                Assert.Equal(ed.comboBox_SelectDevice.SelectedIndex, tabs.SelectedIndex);
                 var d1 = (DeviceForm)tabs.TabPages[0].Controls[0];
                 var d2 = (DeviceForm)tabs.TabPages[1].Controls[0];
                 Assert.Equal(new[] { "G1", "", "G2", "G3", "" }, d1.Points.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value));
@@ -296,6 +297,7 @@ namespace GooseCap.Tests
                 ed = PntEditForm.Instance;
                 ed.Show();
                 Assert.Equal(3, Priv.Get<TabControl>(ed, "TabDevices").TabCount);
+                Assert.Equal(ed.comboBox_SelectDevice.SelectedIndex, Priv.Get<TabControl>(ed, "TabDevices").SelectedIndex);
                 Priv.Get<TabControl>(ed, "TabDevices").TabPages.Cast<TabPage>().First().Controls.Cast<DeviceForm>().First().DeviceName = "Changed";
                 using (var answer = new Answer(DialogResult.Yes))
                 {
