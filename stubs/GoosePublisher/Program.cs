@@ -29,6 +29,7 @@ namespace GoosePublisher
 
         const string Usage =
             "GoosePublisher [-i DEVICE] [--vlan] [--for SECONDS] DEV STNUM VALUE...\n" +
+            "GoosePublisher --list: the capture devices numbered as GooseCap's device list (DefaultCapDevice.inf)\n" +
             "  DEV 1: four Booleans (0/1): Breaker trip, Gas alarm, Supply healthy, Spare\n" +
             "  DEV 2: two DPS values (0 intermediate, 1 off, 2 on, 3 bad): CB position, Isolator position\n" +
             "  Sends the frame (sqNum counting up) once a second for SECONDS (default: once) on DEVICE (default lo).";
@@ -39,6 +40,13 @@ namespace GoosePublisher
             bool vlan = false;
             int seconds = 0;
             var rest = new List<string>();
+            if (args.Length == 1 && args[0] == "--list")
+            {
+                // GooseCap lists the devices that have a friendly name, after "Select a device".
+                var named = CaptureDeviceList.Instance.OfType<LibPcapLiveDevice>().Where(d => d.Interface.FriendlyName != null).ToList();
+                for (int i = 0; i < named.Count; i++) Console.WriteLine($"{i + 1} {named[i].Name}");
+                return 0;
+            }
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "-i") ifName = args[++i];

@@ -468,7 +468,7 @@ namespace GooseCap
 	}
 
 	public enum GooseFramePointType
-	{	None,																//Default: a point not yet received differs from any received value.
+	{	None,                                                                         //Default: a point not yet received differs from any received value.
 		Boolean,
 		Bitstring,
 		Integer,
