@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Text;
 using System.Collections.Generic;
+using GoosePointType = App.Iec61850.GooseCap.GoosePointType;
 
 namespace GooseCap
 {	public class GooseDevice
@@ -467,7 +468,8 @@ namespace GooseCap
 	}
 
 	public enum GooseFramePointType
-	{	Boolean,
+	{	None,                                                                         //Default: a point not yet received differs from any received value.
+		Boolean,
 		Bitstring,
 		Integer,
 		UInteger,
