@@ -1442,6 +1442,7 @@ namespace RaldeRia.Services
 
                         for (int i = 0; i < NHarTrCh; i++)
                         {
+                            if (string.IsNullOrEmpty(IdvHarNames[i])) continue;
                             CmtrPqdHarPhase[i] = ComtradeToPqdifConverter.GetGsfPqdifPhase(Par.Rec.a[IdvHarAi[i]].phase, out bool isVolt);
                             if (isVolt) CmtrPqdHarQuantityMeasured[i] = QuantityMeasured.Voltage;
                             else CmtrPqdHarQuantityMeasured[i] = QuantityMeasured.Current;
