@@ -510,7 +510,8 @@ namespace SolmeTo.PowerQuality.Conversion
                 QuantityMeasured_Single = quantityMeasured_single,
                 QuantityUnits = quantityUnits_a,
                 QuantityUnits_Single = quantityUnits_single,
-                QuantityCharacteristicID = quantityCharacteristicID_a,
+                // A copy: the caller sets slot 0 anew for each harmonic channel before StartConvert runs.
+                QuantityCharacteristicID = (Guid[])quantityCharacteristicID_a?.Clone(),
                 QuantityCharacteristicID_Single = quantityCharacteristicID_single ?? QuantityCharacteristic.None,
                 NeedMultipleForPercent = needMultipleForPercent_a,
                 NeedMultipleForPercent_Single = needMultipleForPercent_single
