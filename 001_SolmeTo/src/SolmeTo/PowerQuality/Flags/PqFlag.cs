@@ -1420,7 +1420,7 @@ namespace SolmeTo.PowerQuality.Flags
 
                     // channel numbers start with 1(Mat Index = 0)
 
-                    if (words[1] == "Rec")   // Rec start or stop, which has different format than the rest of RawFlg lines
+                    if (words[2] == "Rec")   // Rec start or stop, written by WriteDailyPqFlagFile with Rec in the channel field
                     {
                         RecState recState = (words[4] == "Start" ? RecState.Start : RecState.Stop);
                         RecStatePoints.Add(new RecStatePoint(time, localTimeCode, recState));
