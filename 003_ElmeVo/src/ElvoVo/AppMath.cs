@@ -356,7 +356,7 @@ namespace ElvoVo
         /// A string representing the date and time in hybrid format, e.g.,
         /// <c>-1|074309.000123</c>, <c>+1|123456.000123</c>, or <c>000000.000123</c>.
         /// </returns>
-        public static string TimeSpanToDateTimeString(TimeSpan ts)
+        public static string TimeSpanToDateTimeString(this TimeSpan ts)
         {
             // Rounding comes first so the day split and the microsecond digits agree; otherwise
             // 9.5 ticks could print one microsecond short.

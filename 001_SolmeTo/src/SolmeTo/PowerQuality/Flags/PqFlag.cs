@@ -234,7 +234,7 @@ namespace SolmeTo.PowerQuality.Flags
                 {
                     if (p.Type == PqPointType.RecState)
                     {
-                        string timeString = AppMath.TimeSpanToDateTimeString(p.RecPoint.Time);
+                        string timeString = p.RecPoint.Time.TimeSpanToDateTimeString();
                         string localTimeCode = Share.TimeCodeToString(p.RecPoint.TimeCode);
                         string state = p.RecPoint.State == RecState.Start ? "Start" : "Stop";
 
@@ -242,7 +242,7 @@ namespace SolmeTo.PowerQuality.Flags
                     }
                     else
                     {
-                        string timeString = AppMath.TimeSpanToDateTimeString(p.FlagPoint.Time);
+                        string timeString = p.FlagPoint.Time.TimeSpanToDateTimeString();
                         string localTimeCode = Share.TimeCodeToString(p.FlagPoint.TimeCode);
 
                         if (p.Type == PqPointType.PqAnCh)
@@ -268,7 +268,7 @@ namespace SolmeTo.PowerQuality.Flags
                     if (pqFlagPointEnd[i] == null) continue;
                     int channel = PqFlagAn[i];
                     PqFlagPoint f = pqFlagPointEnd[i].FlagPoint;
-                    writer.WriteLine($"EOD,A{channel},{AppMath.TimeSpanToDateTimeString(f.Time)},{Share.TimeCodeToString(f.TimeCode)}," +
+                    writer.WriteLine($"EOD,A{channel},{f.Time.TimeSpanToDateTimeString()},{Share.TimeCodeToString(f.TimeCode)}," +
                                      $"{f.Sync},{DSP_PC.PqFlagStateChar[(int)f.State]},\"{_Par.Rec.a[channel - 1].adesc}\"");
                     // A pending dip still held back is written as a second EOD row after the last
                     // saved point. ProcessEOD reads the first row of a channel as the saved point
@@ -278,7 +278,7 @@ namespace SolmeTo.PowerQuality.Flags
                         f = pqFlagPoint1[i].FlagPoint;
                         if (f.State == PQ_STATE.PQ_DIP_PENDING)
                         {
-                            writer.WriteLine($"EOD,A{channel},{AppMath.TimeSpanToDateTimeString(f.Time)},{Share.TimeCodeToString(f.TimeCode)}," +
+                            writer.WriteLine($"EOD,A{channel},{f.Time.TimeSpanToDateTimeString()},{Share.TimeCodeToString(f.TimeCode)}," +
                                              $"{f.Sync},{DSP_PC.PqFlagStateChar[(int)PQ_STATE.PQ_DIP_PENDING]},\"{_Par.Rec.a[channel - 1].adesc}\"");
                         }
                     }
@@ -290,7 +290,7 @@ namespace SolmeTo.PowerQuality.Flags
                     if (PqLineFlagPoints[i] == null || PqLineFlagPoints[i].Count == 0) continue;
                     int channel = i + 1;
                     PqFlagPoint f = PqLineFlagPoints[i][PqLineFlagPoints[i].Count - 1];
-                    writer.WriteLine($"EOD,L{channel},{AppMath.TimeSpanToDateTimeString(f.Time)},{Share.TimeCodeToString(f.TimeCode)}," +
+                    writer.WriteLine($"EOD,L{channel},{f.Time.TimeSpanToDateTimeString()},{Share.TimeCodeToString(f.TimeCode)}," +
                                      $"{f.Sync},{DSP_PC.PqFlagStateChar[(int)f.State]},\"{_Par.Rec.pql[i].LineName}\"");
                 }
             }
