@@ -13,6 +13,7 @@ namespace SolmeTo.Recorder.Comm.SFTP
         private readonly object _sync = new object();
         private readonly AppSftpServer _server = new AppSftpServer();
         private Func<AppSftpServerOptions> _optionsFactory;
+        private bool _isHooked;
 
         /// <summary>
         /// Stops any running server, then builds the options and starts it again. Returns 0 when
@@ -28,7 +29,12 @@ namespace SolmeTo.Recorder.Comm.SFTP
                 {
                     _server.Start(optionsFactory());
                     _optionsFactory = optionsFactory;
-                    NetworkChange.NetworkAddressChanged += OnNetworkAddressChanged;
+                    // Hooked once and never unhooked; the handler does nothing while stopped. Under
+                    // Mono, removing the last handler closes the netlink socket, and a finalizer later
+                    // closes that descriptor number again, by then often a new listener or file.
+                    if (!_isHooked)
+                        NetworkChange.NetworkAddressChanged += OnNetworkAddressChanged;
+                    _isHooked = true;
 
                     string message = $"SFTP server started on {string.Join(", ", _server.BoundEndPoints)}.";
                     SftpLog.Add(message);
@@ -55,11 +61,7 @@ namespace SolmeTo.Recorder.Comm.SFTP
             {
                 bool wasRunning = _server.IsRunning;
 
-                if (_optionsFactory != null)
-                {
-                    NetworkChange.NetworkAddressChanged -= OnNetworkAddressChanged;
-                    _optionsFactory = null;
-                }
+                _optionsFactory = null;
 
                 _server.Stop();
                 if (wasRunning)
