@@ -37,13 +37,21 @@ public sealed class TestHost : IDisposable
     {
         Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
         keyPairsBefore = Directory.Exists(KeyPairs) ? Directory.GetFiles(KeyPairs) : new string[0];
-        Ip($"netns add {ns}");
-        Ip($"link add rrh{Id} type veth peer name rrc{Id} netns {ns}");
-        Ip($"addr add {HostIp}/24 dev rrh{Id}");
-        Ip($"link set rrh{Id} up");
-        Ip($"-n {ns} addr add {ClientIp}/24 dev rrc{Id}");
-        Ip($"-n {ns} link set rrc{Id} up");
-        Assert.True(SftpAndDownload.WaitFor(() => File.ReadAllText($"/sys/class/net/rrh{Id}/operstate").Trim() == "up"));
+        try
+        {
+            Ip($"netns add {ns}");
+            Ip($"link add rrh{Id} type veth peer name rrc{Id} netns {ns}");
+            Ip($"addr add {HostIp}/24 dev rrh{Id}");
+            Ip($"link set rrh{Id} up");
+            Ip($"-n {ns} addr add {ClientIp}/24 dev rrc{Id}");
+            Ip($"-n {ns} link set rrc{Id} up");
+            Assert.True(SftpAndDownload.WaitFor(() => File.ReadAllText($"/sys/class/net/rrh{Id}/operstate").Trim() == "up"));
+        }
+        catch
+        {
+            Dispose();
+            throw;
+        }
     }
 
     private static int Run(string file, string args)
@@ -290,6 +298,17 @@ public class SftpAndDownload : IClassFixture<TestHost>, IDisposable
         Service(SftpInf(ep));
 
         Assert.Contains("Error: SFTP server could not start: SFTP server could not bind to any allowed local network address.", SftpLog.Text);
+        Assert.False(host.Connect(ep, fromTestHost: true));
+    }
+
+    [Fact]
+    public void Mounts_AFolderFromRecorderInfThatIsMissing_StopsTheStart()
+    {
+        IPEndPoint ep = host.FreeEndPoint();
+        string gone = Path.Combine(env.Root, "gone");
+        Service(SftpInf(ep).Replace($"BINDir={env.Root}", $"BINDir={gone}"));
+
+        Assert.Contains("Error: SFTP server could not start: SFTP local path does not exist: " + gone, SftpLog.Text);
         Assert.False(host.Connect(ep, fromTestHost: true));
     }
 
