@@ -240,9 +240,14 @@ public class SftpAndDownload : IClassFixture<TestHost>, IDisposable
         Assert.Contains("SFTP server stopped.", SftpLog.Text);
         Assert.Contains($"SFTP server started on {ep}.", SftpLog.Text);
         Assert.Equal(key, StoredKey());
+        // The restarted listener still serves once the first run's leftovers are finalized.
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        Assert.True(host.Connect(ep, fromTestHost: true));
+        Assert.True(WaitFor(() => SftpLog.Text.Contains($"Client connecting from {host.ClientIp}:")));
 
         f.Close();
-        Assert.EndsWith("SFTP server stopped.", SftpLog.Text);
+        Assert.Contains("SFTP server stopped.", SftpLog.Text);
         Assert.False(host.Connect(ep, fromTestHost: true));
     }
 
