@@ -19,8 +19,8 @@ function rpCell(text, href) {
     } else {
         td.textContent = text;
     }
-    if (text.indexOf('Fail') === 0) td.className = 'fail';
-    if (text.indexOf('Pass') === 0) td.className = 'pass';
+    if (text.indexOf('FAIL') === 0) td.className = 'fail';
+    if (text.indexOf('PASS') === 0) td.className = 'pass';
     return td;
 }
 
