@@ -56,7 +56,7 @@ public class HarmonicJobs : IDisposable
         var cfg = new List<string> { "Station A," + chName + "_VShort_3sec_Daily,1999", "50,50A,0D" };
         for (int i = 1; i <= 50; i++) cfg.Add($"{i},{(i < 50 ? $"h{i + 1:D2}" : "THD")},,,%,1,0,0,-32767,32767,1,1,S");
         string start = day.ToString("dd/MM/yyyy") + ",00:00:00.000000";
-        cfg.AddRange(new[] { "60", "1", "0.333333,28800", start, start, "FLOAT32", "1" });
+        cfg.AddRange(new[] { "60", "1", "0.333333,28800", start, start, "FLOAT32", "1000" }); // time stamps in ms
         File.WriteAllLines(name + ".cfg", cfg);
 
         byte[] row = new byte[208], spike = new byte[208];
@@ -71,7 +71,7 @@ public class HarmonicJobs : IDisposable
             {
                 byte[] b = r >= 1200 && r < 1200 + spikeRows ? spike : row;
                 BitConverter.GetBytes(r + 1).CopyTo(b, 0);
-                BitConverter.GetBytes(r * 3000000).CopyTo(b, 4);
+                BitConverter.GetBytes(r * 3000).CopyTo(b, 4);
                 fs.Write(b, 0, 208);
             }
     }
@@ -106,8 +106,10 @@ public class HarmonicJobs : IDisposable
         Assert.Equal(0.03f, year[49][341]);
         Assert.Equal(0f, year[3][340]);
 
-        string vst = File.ReadAllText(Path.Combine(Reports, "Daily", "20261208R01VShortHarDailyReport.html"));
-        Assert.Contains("Largest Max: Order-5: 8.000", vst);
+        string vst = Path.Combine(Reports, "Daily", "20261208R01VShortHarDailyReport.html");
+        Assert.Contains("Largest Max: Order-5: 8.000", File.ReadAllText(vst));
+        // Harmonic, Min, Avg, Max, 99th: the day's average of a steady 3 % is 3 %.
+        Assert.Equal(new[] { "THD", "3.000", "3.000", "3.000", "3.000" }, Row(HarReport.ReadHarReport(vst), "T1A1", 49));
         HarReportData chd = HarReport.ReadHarReport(Path.Combine(Reports, "Compliance Report", "Daily", "20261208R01DailyHarCompliance.html"));
         Assert.Equal(new[] { "T1A1", "T2A4", "T3A4", "T4A1" }, chd.Channels.Select(c => c.TnAnStr));
         Assert.Equal(new[] { "THD", "3.000", "7.500", "100.000", "PASS", "3.000", "00:00:00" }, Row(chd, "T1A1", 0));

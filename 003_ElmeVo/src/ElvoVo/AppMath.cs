@@ -37,12 +37,14 @@ namespace ElvoVo
 
 
         /// <summary>
-        /// Throws on null and returns NaN for avg on an empty array, since total / 0 is 0f / 0. For
-        /// {1, 3, 5} it returns (5, 1, 3).
+        /// Throws on null and returns NaN for avg on an empty array, since total / 0 is 0.0 / 0. For
+        /// {1, 3, 5} it returns (5, 1, 3). The total is summed in double: a float sum of a day's
+        /// 28800 values drifts enough to put the average above the maximum.
         /// </summary>
         public static (float max, float min, float avg) GetStats(float[] values)
         {
-            float max = float.MinValue, min = float.MaxValue, total = 0.0f;
+            float max = float.MinValue, min = float.MaxValue;
+            double total = 0.0;
 
             foreach (float val in values)
             {
@@ -51,7 +53,7 @@ namespace ElvoVo
                 total += val;
             }
 
-            return (max, min, total / values.Length);
+            return (max, min, (float)(total / values.Length));
         }
 
         /// <summary>
