@@ -92,7 +92,7 @@ public class HarmonicJobs : IDisposable
         string weekly = Path.Combine(Pq, "PQHar", "HarShort", "20261206IHR01T1A1_Short_10min_Weekly");
         float[][] week = AppComtrade.ReadHarmonicComtrade(weekly + ".dat", 1008);
         Assert.Equal(1008 * 208, new FileInfo(weekly + ".dat").Length);
-        Assert.Equal(0f, week[3][143]);
+        Assert.Equal(0f, week[3][143]); // Sunday's block: no data that day
         Assert.Equal(0.02f, week[3][288], 5);
         Assert.Equal(0.08f, week[3][288 + 6], 5);
         Assert.Equal(0.03f, week[49][288 + 143], 5);
@@ -133,7 +133,7 @@ public class HarmonicJobs : IDisposable
             DailyTask(tNow);
         }
 
-        // Week 48 (Sunday 6 December is day 340): 18 high rows of 1008 pass the 99th but not the 95th.
+        // Week 48 (Sunday 6 December is day 340): 18 high rows of 1008 set the 99th (top 12) but not the 95th (top 52).
         float[][] p99 = AppComtrade.ReadHarmonicComtrade(Path.Combine(Pq, "PQHar", "2026IHR01T1A1_Short_10min_Weekly_99.dat"), 54);
         float[][] p95 = AppComtrade.ReadHarmonicComtrade(Path.Combine(Pq, "PQHar", "2026IHR01T1A1_Short_10min_Weekly_95.dat"), 54);
         Assert.Equal(0.08f, p99[3][48], 5);
