@@ -146,7 +146,7 @@ public class PqdifExport : IDisposable
         // 3 s: one value series per trigger; T1 is a harmonic trigger on Va, in percent.
         string block = Block(pqd, "Trigger values - daily 3sec");
         Assert.Contains("Channel 0: Name=T1 ; Phase=AN; Measured=Voltage;", block);
-        Assert.Contains("Series 1: ValueType=SeriesValueType.Val; Name=; Units=Percent; Characteristic=QuantityCharacteristic.HRMS;", block);
+        Assert.Contains("Series 1: ValueType=SeriesValueType.Val; Name=; Units=Percent; Characteristic=QuantityCharacteristic.TotalTHD;", block);
         Assert.Contains("  Channel 0: T1 \n    Series 0: Increment Start=1; Count=2; Increment=3.000003000003\n    Series 1: Values(2)=1.5625 51.5625", block.Replace("\r", ""));
 
         // 10 min trend: Max, Avg and Min per trigger, the name without its prefix, the cfg's CT ratio.
