@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
+using RaldeRia;
+using RaldeRia.Services;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -36,8 +38,36 @@ sealed class Env : IDisposable
         foreach (string f in Directory.GetFiles(BaseDir, "*.hcmd")) File.Delete(f);
     }
 
+    /// <summary>The window, shown by Start.</summary>
+    public MainForm Form { get; private set; }
+
+    /// <summary>Writes Recorder.inf and shows the window; its Load initializes the service.</summary>
+    public MainForm Start(string inf)
+    {
+        WriteBinInf(inf);
+        Form = MainForm.Instance;
+        Form.Show();
+        Application.DoEvents();
+        return Form;
+    }
+
+    /// <summary>A MainService initialized on this folder's Recorder.inf (inf, else Inf()).</summary>
+    public MainService Service(string inf = null)
+    {
+        SolmeTo.Shared.Share.BINDir = Root;
+        File.WriteAllText(Path.Combine(Root, "Recorder.inf"), inf ?? Inf());
+        MainService service = new MainService();
+        Assert.Equal(0, service.Initialize());
+        return service;
+    }
+
+    /// <summary>The window's daily task at tNow, as its timer calls it in the 5 o'clock hour.</summary>
+    public void DailyTask(DateTime tNow) =>
+        Assert.True((bool)typeof(MainForm).GetMethod("TaskEveryDay", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { tNow }));
+
     public void Dispose()
     {
+        if (Form != null && !Form.IsDisposed) Form.Close();
         try { Directory.Delete(Root, true); } catch { }
     }
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using ElvoVo;
 using RaldeRia;
 using SolmeTo.PowerQuality;
@@ -19,32 +17,18 @@ using Xunit;
 public class HarmonicJobs : IDisposable
 {
     private readonly Env env = new Env();
-    private MainForm form;
     private readonly string al17 = Path.Combine(Env.BaseDir, "Al17.cmd");
 
     public HarmonicJobs() { File.Delete(al17); }
 
     public void Dispose()
     {
-        if (form != null && !form.IsDisposed) form.Close();
         File.Delete(al17);
         env.Dispose();
     }
 
     private string Pq => Path.Combine(env.Data, "PQData");
     private string Reports => Path.Combine(Pq, "PQReport");
-
-    private void Start()
-    {
-        env.WriteBinInf(env.Inf());
-        form = MainForm.Instance;
-        form.Show();
-        Application.DoEvents();
-    }
-
-    /// <summary>The window's daily task at tNow, as its timer calls it in the 5 o'clock hour.</summary>
-    private void DailyTask(DateTime tNow) =>
-        Assert.True((bool)typeof(MainForm).GetMethod("TaskEveryDay", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { tNow }));
 
     /// <summary>
     /// Yesterday's 3 s file of a channel: 0.5 % on every order, 2 % on order 5 and 3 % total; order
@@ -82,11 +66,11 @@ public class HarmonicJobs : IDisposable
     [Fact]
     public void Daily_WritesWeekRows_Yearly99_AndTheDailyReports()
     {
-        Start();
+        env.Start(env.Inf());
         DateTime tNow = new DateTime(2026, 12, 9, 5, 10, 0); // Wednesday: Tuesday's data, the week's third day
         foreach (string ch in new[] { "IHR01T1A1", "IHR01T2A4", "DIHR01T3A4", "RIHR01T4A1" })
             WriteDay(tNow.AddDays(-1), ch, ch == "IHR01T1A1" || ch == "RIHR01T4A1" ? 400 : 0);
-        DailyTask(tNow);
+        env.DailyTask(tNow);
 
         // 10-minute rows: the RMS of 200 values, in Tuesday's block of the week's file.
         string weekly = Path.Combine(Pq, "PQHar", "HarShort", "20261206IHR01T1A1_Short_10min_Weekly");
@@ -124,13 +108,13 @@ public class HarmonicJobs : IDisposable
     [Fact]
     public void Sunday_WritesWeekly99And95_AndTheWeeklyAndYearlyReports_FromTheWeeksDailyReports()
     {
-        Start();
+        env.Start(env.Inf());
         string[] chs = { "IHR01T1A1", "DIHR01T3A4" };
         // Saturday of the week before, Friday with order 5 high for 3 hours, then Saturday.
         foreach (var (tNow, spike) in new[] { (new DateTime(2026, 12, 6, 5, 0, 0), 0), (new DateTime(2026, 12, 12, 5, 0, 0), 3600), (new DateTime(2026, 12, 13, 5, 0, 0), 0) })
         {
             foreach (string ch in chs) WriteDay(tNow.AddDays(-1), ch, spike);
-            DailyTask(tNow);
+            env.DailyTask(tNow);
         }
 
         // Week 48 (Sunday 6 December is day 340): 18 high rows of 1008 set the 99th (top 12) but not the 95th (top 52).
@@ -166,13 +150,13 @@ public class HarmonicJobs : IDisposable
     [Fact]
     public void ComplianceAlarm_OnlyAFailedResultLeavesAl17()
     {
-        Start();
+        env.Start(env.Inf());
         WriteDay(new DateTime(2026, 12, 8), "IHR01T1A1", 200); // under 1 % of the day: the 99th stays low
-        DailyTask(new DateTime(2026, 12, 9, 5, 0, 0));
+        env.DailyTask(new DateTime(2026, 12, 9, 5, 0, 0));
         Assert.False(File.Exists(al17));
 
         WriteDay(new DateTime(2026, 12, 9), "IHR01T1A1", 300);
-        DailyTask(new DateTime(2026, 12, 10, 5, 0, 0));
+        env.DailyTask(new DateTime(2026, 12, 10, 5, 0, 0));
         Assert.True(File.Exists(al17));
     }
 
@@ -186,7 +170,7 @@ public class HarmonicJobs : IDisposable
         header[46] = "2"; // HarShortPQDays: 4 channels x 2 files are kept
         lines[0] = "Header=" + string.Join(",", header);
         File.WriteAllLines(par, lines);
-        Start();
+        env.Start(env.Inf());
 
         List<string> Fake(string dir, string suffix, int n)
         {
@@ -204,7 +188,7 @@ public class HarmonicJobs : IDisposable
         }
         List<string> vShort = Fake("HarVeryShort", "_VShort_3sec_Daily", 14);
         List<string> shortW = Fake("HarShort", "_Short_10min_Weekly", 10);
-        DailyTask(new DateTime(2026, 12, 9, 5, 0, 0));
+        env.DailyTask(new DateTime(2026, 12, 9, 5, 0, 0));
 
         Assert.Equal(new[] { false, false, true }, vShort.Take(3).Select(n => File.Exists(n + ".dat")));
         Assert.False(File.Exists(vShort[0] + ".cfg"));

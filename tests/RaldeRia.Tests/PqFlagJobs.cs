@@ -5,7 +5,6 @@ using System.Linq;
 using RaldeRia;
 using RaldeRia.Services;
 using Xunit;
-using Share = SolmeTo.Shared.Share;
 
 /// <summary>
 /// The PQ flag jobs on recorder files written here in the formats PqFlag and PostProcessFaults
@@ -18,21 +17,10 @@ public class PqFlagJobs : IDisposable
     // The daily task runs at 5 o'clock; this one is a Sunday, so the weekly summary runs too.
     private static readonly DateTime Sunday = new DateTime(2026, 12, 13, 5, 0, 0);
     private readonly Env env = new Env();
-    private MainForm form;
 
     public void Dispose()
     {
-        if (form != null && !form.IsDisposed) form.Close();
         env.Dispose();
-    }
-
-    private MainService Service()
-    {
-        Share.BINDir = env.Root;
-        File.WriteAllText(Path.Combine(env.Root, "Recorder.inf"), env.Inf());
-        MainService service = new MainService();
-        Assert.Equal(0, service.Initialize());
-        return service;
     }
 
     /// <summary>"010002.5 A1 N U" gives 010002.500000,-5,A1,U,N,"Bus VA" (sync S when left out).</summary>
@@ -102,7 +90,7 @@ public class PqFlagJobs : IDisposable
     [Fact]
     public void DailyTask_WritesYesterdaysDailyFlagFile()
     {
-        MainService s = Service();
+        MainService s = env.Service();
         File.WriteAllLines(Path.Combine(s.FDirPqDailyFlg, "20261211R01DailyFlag.csv"), new[] {
             "EOD,A1,100000.000000,-5,S,N,\"Bus VA\"", "EOD,A2,100000.000000,-5,S,N,\"Bus VB\"",
             "EOD,A3,100000.000000,-5,S,N,\"Bus VC\"", "EOD,L1,100000.000000,-5,S,N,\"Line 1\"" });
@@ -131,7 +119,7 @@ public class PqFlagJobs : IDisposable
     [Fact]
     public void WeeklyTask_OnSunday_SummarizesTheWeeksDailyFiles()
     {
-        MainService s = Service();
+        MainService s = env.Service();
         WriteRaw(s, new DateTime(2026, 12, 7), "000000 A1 N", "000000 A2 N", "000000 A3 N", "080000 A1 D", "080001 A1 N");
         WriteRaw(s, new DateTime(2026, 12, 10), "090000 A2 S", "090003 A2 N", "140000 Rec Stop", "150000 Rec Start");
         WriteRvc(s, new DateTime(2026, 12, 12), "A1,120000.000000,120000.050000,-5,S,F0001");
@@ -153,7 +141,7 @@ public class PqFlagJobs : IDisposable
     [Fact]
     public void SavePqFlagSummary_WritesTheChosenDays_AndNothingWhenEndIsBeforeStart()
     {
-        MainService s = Service();
+        MainService s = env.Service();
         WriteRaw(s, new DateTime(2026, 12, 9), "000000 A1 N", "010000 A1 I", "010500 A1 N", "120000 Rec Stop");
         WriteRaw(s, new DateTime(2026, 12, 10), "000000 Rec Start", "020000 A1 S", "020001 A1 N");
         s.MainPqFlag.ProcessYesterdayPqFlagFile(new DateTime(2026, 12, 10, 5, 0, 0));
@@ -176,9 +164,7 @@ public class PqFlagJobs : IDisposable
     [Fact]
     public void FaultRecord_EveryFifthSecond_IsRewrittenWithItsRvcFlagged()
     {
-        env.WriteBinInf(env.Inf());
-        form = MainForm.Instance;
-        form.Show();
+        MainForm form = env.Start(env.Inf());
         MainService s = Env.Get<MainService>(form, "m_service");
         WriteFault(s.FDirDrvData, 2480, 1000, 1400, 2600);
         string cfg = File.ReadAllText(Path.Combine(s.FDirDrvData, "PR01F0001.cfg"));
@@ -211,7 +197,7 @@ public class PqFlagJobs : IDisposable
         header[52] = "7";   // PQWeeklyFlagDays: 2 weekly summaries
         lines[0] = "Header=" + string.Join(",", header);
         File.WriteAllLines(par, lines);
-        MainService s = Service();
+        MainService s = env.Service();
 
         var made = new List<string>();
         for (int day = 1; day <= 5; day++)
@@ -251,7 +237,7 @@ public class PqFlagJobs : IDisposable
                 new[] { "010000.000000 I", "010002.000000 N" })]                       // a dip after an interruption is dropped
     public void FlagStateChanges(string[] raw, string[] rvc, string[] expectedA1)
     {
-        MainService s = Service();
+        MainService s = env.Service();
         DateTime day = Sunday.AddDays(-1);
         WriteRaw(s, day, new[] { "000000 A1 N" }.Concat(raw).ToArray());
         if (rvc.Length > 0) WriteRvc(s, day, rvc);
@@ -265,7 +251,7 @@ public class PqFlagJobs : IDisposable
     [Fact]
     public void DipOverMidnight_IsPendingUntilItEnds_AndCountedOnceWithItsWholeDuration()
     {
-        MainService s = Service();
+        MainService s = env.Service();
         WriteRaw(s, new DateTime(2026, 12, 9), "000000 A1 N", "235900 A1 D");
         WriteRaw(s, new DateTime(2026, 12, 10), "000500 A1 N", "000600 A1 S");
         for (int day = 10; day <= 11; day++) s.MainPqFlag.ProcessYesterdayPqFlagFile(new DateTime(2026, 12, day, 5, 0, 0));
@@ -298,7 +284,7 @@ public class PqFlagJobs : IDisposable
     [InlineData(9999, new[] { 0, 100 }, new[] { "0-100" }, new string[0])]             // a run already on at the start gets no row
     public void RvcBitMerge(int dipAt, int[] bits, string[] expectedRuns, string[] expectedRows)
     {
-        MainService s = Service();
+        MainService s = env.Service();
         WriteFault(s.FDirDrvData, dipAt, bits);
 
         s.PostProcessFaults();
@@ -311,7 +297,7 @@ public class PqFlagJobs : IDisposable
     [Fact]
     public void FaultRecord_NotBinary_StaysInBackup()
     {
-        MainService s = Service();
+        MainService s = env.Service();
         WriteFault(s.FDirDrvData, 9999, 1000);
         string cfg = Path.Combine(s.FDirDrvData, "PR01F0001.cfg");
         File.WriteAllText(cfg, File.ReadAllText(cfg).Replace("BINARY", "ASCII"));

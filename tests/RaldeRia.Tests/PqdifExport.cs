@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
-using System.Windows.Forms;
 using GSF.PQDIF.Logical;
 using RaldeRia;
 using RaldeRia.Services;
 using SolmeTo.PowerQuality.Conversion;
 using Xunit;
-using Share = SolmeTo.Shared.Share;
 
 /// <summary>
 /// PQDIF export and PQ data retention: the daily task as the window runs it on COMTRADE files made
@@ -20,7 +17,6 @@ using Share = SolmeTo.Shared.Share;
 public class PqdifExport : IDisposable
 {
     private readonly Env env = new Env();
-    private MainForm form;
 
     // A Tuesday: yesterday is 20261214, last Sunday 20261213.
     private static readonly DateTime Tuesday = new DateTime(2026, 12, 15, 5, 10, 0);
@@ -36,7 +32,6 @@ public class PqdifExport : IDisposable
 
     public void Dispose()
     {
-        if (form != null && !form.IsDisposed) form.Close();
         env.Dispose();
     }
 
@@ -48,26 +43,6 @@ public class PqdifExport : IDisposable
 
     private void SetHeader(int field, string value) =>
         EditPar(l => l.StartsWith("Header=") ? "Header=" + string.Join(",", l.Substring(7).Split(',').Select((v, i) => i == field ? value : v)) : l);
-
-    /// <summary>Shows the window (Load initializes the service) and runs its daily task for tNow.</summary>
-    private MainForm RunDailyTask(DateTime tNow)
-    {
-        env.WriteBinInf(env.Inf());
-        form = MainForm.Instance;
-        form.Show();
-        Application.DoEvents();
-        Assert.True((bool)typeof(MainForm).GetMethod("TaskEveryDay", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { tNow }));
-        return form;
-    }
-
-    private MainService Service()
-    {
-        Share.BINDir = env.Root;
-        File.WriteAllText(Path.Combine(env.Root, "Recorder.inf"), env.Inf());
-        MainService service = new MainService();
-        Assert.Equal(0, service.Initialize());
-        return service;
-    }
 
     /// <summary>
     /// A 1999 cfg with one analog channel per name (ratio "primary,secondary") and its ASCII dat,
@@ -132,7 +107,8 @@ public class PqdifExport : IDisposable
         Comtrade(Path.Combine(PqData, "20261214FkrR01"), Names("Pst A", 6), new[] { new[] { 0.5, 0.625, 0.75, 1, 1, 1 } }, "0.001666667");
         HarmonicDaily("IHR01T1A1");
 
-        RunDailyTask(Tuesday);
+        env.Start(env.Inf());
+        env.DailyTask(Tuesday);
 
         string pqd = File.ReadAllText(Pqd);
         string[] observations = Regex.Matches(pqd, @"\[Observation\] Name=([^;]*);").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
@@ -188,7 +164,8 @@ public class PqdifExport : IDisposable
             }
         }
 
-        RunDailyTask(Tuesday);
+        env.Start(env.Inf());
+        env.DailyTask(Tuesday);
 
         string[] Left(string dir, string pattern) => Directory.GetFiles(dir, pattern).Select(Path.GetFileName).OrderBy(f => f).ToArray();
         Assert.Equal(new[] { "20261103TrR01_3sec.dat", "20261104TrR01_3sec.dat", "20261105TrR01_3sec.dat" }, Left(PqData, "*TrR01_3sec.dat"));
@@ -208,7 +185,8 @@ public class PqdifExport : IDisposable
         Directory.CreateDirectory(pqdifData);
         for (int day = 1; day <= 3; day++) File.WriteAllText(Path.Combine(pqdifData, $"2026110{day}R01.pqd"), "");
 
-        RunDailyTask(Tuesday);
+        env.Start(env.Inf());
+        env.DailyTask(Tuesday);
 
         Assert.Equal(3, Directory.GetFiles(pqdifData).Length);
     }
@@ -222,7 +200,7 @@ public class PqdifExport : IDisposable
             "T6=\"TDD Bus Hz\",6,25,1,0,5,0,0,0.01,0,9.5,5,1,0,13.8,7,8,9,10,11,120,132,108");
         HarmonicDaily("DIHR01T3A4");
 
-        MainService service = Service();
+        MainService service = env.Service();
         Assert.Equal("", service.IdvHarNames[4]);
         service.ConvertPqdif(new MainService.CPqDateTime(Tuesday));
 
@@ -246,7 +224,7 @@ public class PqdifExport : IDisposable
             "T12=\"Imbalance\",0,15,1,0,5,0,0,0.01,0,9.5,5,1,0,13.8,1,2,3,4,5,120,132,108");
         Trend3s();
 
-        Service().ConvertPqdif(new MainService.CPqDateTime(Tuesday));
+        env.Service().ConvertPqdif(new MainService.CPqDateTime(Tuesday));
 
         string block = Block(File.ReadAllText(Pqd), "Trigger values - daily 3sec").Replace("\r", "");
         string Channel(int i)
@@ -293,7 +271,7 @@ public class PqdifExport : IDisposable
         HarmonicDaily("DIHR01T3A4");
         HarmonicDaily("RIHR01T4A1");
 
-        Service().ConvertPqdif(new MainService.CPqDateTime(Tuesday));
+        env.Service().ConvertPqdif(new MainService.CPqDateTime(Tuesday));
 
         string[] totals = File.ReadAllText(Pqd).Split(new[] { "[DataSource]" }, StringSplitOptions.None)
             .Where(b => Regex.IsMatch(b, @"\[Observation\] Name=A\d 3sec daily harmonic;"))
@@ -315,7 +293,7 @@ public class PqdifExport : IDisposable
     {
         Trend3s(nColumns, rate, "14/12/2026,06:30:15.250000", cfgRows);
 
-        Service().ConvertPqdif(new MainService.CPqDateTime(Tuesday));
+        env.Service().ConvertPqdif(new MainService.CPqDateTime(Tuesday));
 
         string pqd = File.ReadAllText(Pqd).Replace("\r", "");
         if (error != null)

@@ -14,7 +14,6 @@ using RaldeRia;
 using RaldeRia.Services;
 using SolmeTo.Recorder.Comm.SFTP;
 using Xunit;
-using Share = SolmeTo.Shared.Share;
 
 /// <summary>
 /// A test host on this machine: a network namespace joined to it by a veth pair, so the SFTP
@@ -158,7 +157,6 @@ public class SftpAndDownload : IClassFixture<TestHost>, IDisposable
     private const string KeyPath = @"SOFTWARE\APP\RaldeRia\SFTP";
     private readonly TestHost host;
     private readonly Env env = new Env();
-    private MainForm form;
     private MainService service;
 
     public SftpAndDownload(TestHost host)
@@ -169,7 +167,6 @@ public class SftpAndDownload : IClassFixture<TestHost>, IDisposable
 
     public void Dispose()
     {
-        if (form != null && !form.IsDisposed) form.Close();
         service?.Shutdown();
         env.Dispose();
     }
@@ -190,23 +187,7 @@ public class SftpAndDownload : IClassFixture<TestHost>, IDisposable
     private string SftpInf(IPEndPoint ep, string more = "") =>
         env.Inf($"SftpIp={ep.Address}\nSftpPort={ep.Port}\nSftpUsername=tester\nSftpPassword=pw1\n{more}").Replace("EnCW-WS=0", "EnCW-WS=1");
 
-    private MainForm Start(string inf)
-    {
-        env.WriteBinInf(inf);
-        form = MainForm.Instance;
-        form.Show();
-        Application.DoEvents();
-        return form;
-    }
-
-    private MainService Service(string inf)
-    {
-        Share.BINDir = env.Root;
-        File.WriteAllText(Path.Combine(env.Root, "Recorder.inf"), inf);
-        service = new MainService();
-        Assert.Equal(0, service.Initialize());
-        return service;
-    }
+    private MainService Service(string inf) => service = env.Service(inf);
 
     private string Trace() => File.ReadAllText(Path.Combine(env.Setup, "HTrace01.wri"));
 
@@ -216,7 +197,7 @@ public class SftpAndDownload : IClassFixture<TestHost>, IDisposable
     public void SftpServer_StartsFromRecorderInf_AcceptsAllowedClient_RefusesOther_StopsOnReinitializeAndClose()
     {
         IPEndPoint ep = host.FreeEndPoint();
-        MainForm f = Start(SftpInf(ep, $"SftpAllowedIp={host.ClientIp}\n"));
+        MainForm f = env.Start(SftpInf(ep, $"SftpAllowedIp={host.ClientIp}\n"));
 
         Assert.Contains($"SFTP listener bound to {ep}.", SftpLog.Text);
         Assert.Contains($"SFTP server started on {ep}.", SftpLog.Text);
@@ -256,7 +237,7 @@ public class SftpAndDownload : IClassFixture<TestHost>, IDisposable
     {
         using (LocalListener web = new LocalListener("200 OK", "queued"))
         {
-            MainForm f = Start(SftpInf(host.FreeEndPoint(), $"CwWsApiPtc=http\nCwWsApiAddr=127.0.0.1\nCwWsApiPort={web.Port}\n"));
+            MainForm f = env.Start(SftpInf(host.FreeEndPoint(), $"CwWsApiPtc=http\nCwWsApiAddr=127.0.0.1\nCwWsApiPort={web.Port}\n"));
             File.WriteAllText(Path.Combine(Env.BaseDir, "Falt.hcmd"), "");
             Env.Set(f, "Beat", 10);
             Env.Click(f, "timer_Main_Tick");

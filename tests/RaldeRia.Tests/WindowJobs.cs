@@ -15,17 +15,6 @@ using Xunit;
 public class WindowJobs : IDisposable
 {
     private readonly Env env = new Env();
-    private MainForm form;
-
-    private MainForm Start(string inf)
-    {
-        env.WriteBinInf(inf);
-        form = MainForm.Instance;
-        form.Show();
-        Application.DoEvents();
-        return form;
-    }
-
     /// <summary>One timer tick with Beat set first (an odd Beat after the tick polls command files).</summary>
     private static void Tick(MainForm f, int beatBefore)
     {
@@ -39,14 +28,13 @@ public class WindowJobs : IDisposable
 
     public void Dispose()
     {
-        if (form != null && !form.IsDisposed) form.Close();
         env.Dispose();
     }
 
     [Fact]
     public void StartUp_ReadsSetup_MakesFolders_LogsRetention()
     {
-        MainForm f = Start(env.Inf());
+        MainForm f = env.Start(env.Inf());
 
         Assert.Contains("AppHelper V3.4.8", Env.Log(f));
         Assert.DoesNotContain("Initialization Error", Env.Log(f));
@@ -60,7 +48,7 @@ public class WindowJobs : IDisposable
     [Fact]
     public void StartUp_BrokenInf_LogsError_AndClosesAtTheTenMinuteBoundary()
     {
-        MainForm f = Start("SetupPath=x\n");
+        MainForm f = env.Start("SetupPath=x\n");
 
         Assert.Contains("Error: 'RecID' is empty in 'Recorder.inf'.", Env.Log(f));
         Assert.Contains("AppHelper V3.4.8 Initialization Error!", Env.Log(f));
@@ -73,7 +61,7 @@ public class WindowJobs : IDisposable
     [Fact]
     public void Reinitialize_ReadsRecorderInfAgain()
     {
-        MainForm f = Start(env.Inf());
+        MainForm f = env.Start(env.Inf());
         env.WriteBinInf(env.Inf().Replace("DataPath=", "NoDataPath="));
         Env.Click(f, "reinitializeToolStripMenuItem_Click");
         Assert.Contains("Error: 'DataPath' is empty in 'Recorder.inf'.", Env.Log(f));
@@ -87,7 +75,7 @@ public class WindowJobs : IDisposable
     [Fact]
     public void CommandFiles_AreObeyedOnceAndDeleted()
     {
-        MainForm f = Start(env.Inf());
+        MainForm f = env.Start(env.Inf());
         string Cmd(string name) => Path.Combine(Env.BaseDir, name + ".hcmd");
 
         File.WriteAllText(Cmd("Hide"), "");
@@ -117,7 +105,7 @@ public class WindowJobs : IDisposable
     [Fact]
     public void SnapshotMemory_FromMenu_WritesMemoryTrace()
     {
-        MainForm f = Start(env.Inf());
+        MainForm f = env.Start(env.Inf());
         Env.Click(f, "snapShotMemoryToolStripMenuItem_Click");
 
         Assert.Contains("Memory snapshot saved.", Env.Log(f));
@@ -128,12 +116,12 @@ public class WindowJobs : IDisposable
     public void SnapshotMemory_Periodic_OnlyWithDoMemTrace()
     {
         string memTrace = Path.Combine(env.Setup, "MemoryTrace", "MemoryTrace01.wri");
-        MainForm f = Start(env.Inf());
+        MainForm f = env.Start(env.Inf());
         Tick(f, 599);
         Assert.False(File.Exists(memTrace) && File.ReadAllText(memTrace).Contains("Memory Snapshot:"));
         f.Close();
 
-        f = Start(env.Inf("DoMemTrace=1\n"));
+        f = env.Start(env.Inf("DoMemTrace=1\n"));
         Tick(f, 599);
         Assert.Contains("Memory Snapshot:", File.ReadAllText(memTrace));
     }
@@ -141,7 +129,7 @@ public class WindowJobs : IDisposable
     [Fact]
     public void ShowDetailedHarmonicLimits_PutsTheLimitsInTheLog()
     {
-        MainForm f = Start(env.Inf());
+        MainForm f = env.Start(env.Inf());
         Env.Click(f, "showDetailedHarmonicLimitsToolStripMenuItem_Click");
 
         string limits = Env.Get<MainService>(f, "m_service").DetailedHarmonicLimits;
@@ -153,7 +141,7 @@ public class WindowJobs : IDisposable
     [Fact]
     public void ClearLog_ButtonAndMenu_AndAboutHidesOnClose()
     {
-        MainForm f = Start(env.Inf());
+        MainForm f = env.Start(env.Inf());
         Env.Click(f, "button_ClearLog_Click");
         Assert.Equal("Log Cleared", Env.Log(f));
         Env.Get<TextBox>(f, "textBox_Msg").AppendText("more");
@@ -171,7 +159,7 @@ public class WindowJobs : IDisposable
     [Fact]
     public void SftpLogWindow_ShowsAndFollowsTheLog()
     {
-        MainForm f = Start(env.Inf());
+        MainForm f = env.Start(env.Inf());
         SftpLog.Add("before open");
         Env.Click(f, "sftpLogToolStripMenuItem_Click");
         Form window = Static<Form>("SftpLogForm");
@@ -192,7 +180,7 @@ public class WindowJobs : IDisposable
     [Fact]
     public void Closing_HidesWhileDalvoBexRuns_ElseShutsDown()
     {
-        MainForm f = Start(env.Inf());
+        MainForm f = env.Start(env.Inf());
         string fake = Path.Combine(env.Root, "DalvoBex");
         File.Copy("/bin/sleep", fake);
         Process.Start("chmod", "+x " + fake).WaitForExit();
