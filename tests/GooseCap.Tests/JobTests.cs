@@ -139,7 +139,7 @@ namespace GooseCap.Tests
             using (var rig = new Rig())
             {
                 rig.Feed(Goose.Dev1(1, false, false, true), Goose.Dev2(1, 1, 2));
-                rig.Feed(Goose.Dev1(2, true, false, true, T1.AddTicks(53000)));   // 5.3 ms into the record
+                rig.Feed(Goose.Dev1(2, true, false, true, T1.AddSeconds(3)));     // 3 s into the record: sample 600
                 rig.Pump();
                 Comtrade.Write(rig.DrvDir, "R01F0001", T1.ToLocalTime(), "BINARY");
 
@@ -151,12 +151,12 @@ namespace GooseCap.Tests
                     "5,G4,?,<bR>CB position,0", "6,G5,?,<nP>Isolator position,0" }, cfg.Skip(6).Take(4));
                 Assert.Equal("60", cfg[10]);
                 var dat = File.ReadAllBytes(Path.Combine(rig.DrvDir, "R01G0001.dat"));
-                Assert.Equal(10 * 14, dat.Length);
-                for (int k = 0; k < 10; k++)
+                Assert.Equal(1000 * 14, dat.Length);
+                for (int k = 0; k < 1000; k++)
                 {
                     Assert.Equal(Comtrade.Sample(k).Take(12), dat.Skip(k * 14).Take(12));
-                    // old channel 1 set; G5 abnormal (bit 5); G1 trips from 5.3 ms (bit 2)
-                    Assert.Equal(k < 5 ? 0x21 : 0x25, dat[k * 14 + 12]);
+                    // old channel 1 set; G5 abnormal (bit 5); G1 trips from 3 s (bit 2)
+                    Assert.Equal(k < 600 ? 0x21 : 0x25, dat[k * 14 + 12]);
                     Assert.Equal(0, dat[k * 14 + 13]);
                 }
                 Assert.Empty(Directory.GetFiles(Path.Combine(rig.DrvDir, "Backup_G")));

@@ -1527,7 +1527,7 @@ namespace GooseCap
                         if (datStream.Read(record, 0, nBytePreDigital) < nBytePreDigital)
                             throw new Exception("Fault dat file error: not enough bytes for digital channels.");
 
-                        DateTime tempTime1 = recTrigTime.AddTicks((long)(writecnt * 10000000 / rate));  // AddTicks: current time + n 100 * nanosecond(N/rate)
+                        DateTime tempTime1 = recTrigTime.AddTicks((long)(writecnt * 10000000L / rate));  // AddTicks: current time + n 100 * nanosecond(N/rate)
                         int myDigitalPoint;
                         for (myDigitalPoint = 0; myDigitalPoint < nMyDigital; myDigitalPoint++)
                         {
