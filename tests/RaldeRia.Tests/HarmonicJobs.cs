@@ -92,6 +92,7 @@ public class HarmonicJobs : IDisposable
 
         string vst = Path.Combine(Reports, "Daily", "20261208R01VShortHarDailyReport.html");
         Assert.Contains("Largest Max: Order-5: 8.000", File.ReadAllText(vst));
+        Assert.Contains("<img src='data:image/png;base64,", File.ReadAllText(vst)); // the report logo
         // Harmonic, Min, Avg, Max, 99th: the day's average of a steady 3 % is 3 %.
         Assert.Equal(new[] { "THD", "3.000", "3.000", "3.000", "3.000" }, Row(HarReport.ReadHarReport(vst), "T1A1", 49));
         HarReportData chd = HarReport.ReadHarReport(Path.Combine(Reports, "Compliance Report", "Daily", "20261208R01DailyHarCompliance.html"));

@@ -23,13 +23,6 @@ public class PqdifExport : IDisposable
     private string PqData => Path.Combine(env.Data, "PQData");
     private string Pqd => Path.Combine(PqData, "PQDIFData", "20261214R01.pqd");
 
-    public PqdifExport()
-    {
-        // The recorder's phase names (Va, Ia, ...) instead of the sample's bare A, B, C.
-        EditPar(l => Regex.Replace(l, "^(A[1-6]=\"[^\"]*\",)(v|c)(,[^,]*,[^,]*,[^,]*,)([ABC]),",
-            m => m.Groups[1].Value + m.Groups[2].Value + m.Groups[3].Value + (m.Groups[2].Value == "v" ? "V" : "I") + m.Groups[4].Value.ToLower() + ","));
-    }
-
     public void Dispose()
     {
         env.Dispose();
@@ -119,7 +112,7 @@ public class PqdifExport : IDisposable
         Assert.Contains("COMTRADE cfg not found: " + PqData + "\\20261213TrR01_Weekly.cfg", Log());
         Assert.EndsWith("[End]" + Environment.NewLine, pqd);
 
-        // 3 s: one value series per trigger; T1 is a harmonic trigger on Va, in percent.
+        // 3 s: one value series per trigger; T1 is a harmonic trigger on the sample's Bus VA (Va), in percent.
         string block = Block(pqd, "Trigger values - daily 3sec");
         Assert.Contains("Channel 0: Name=T1 ; Phase=AN; Measured=Voltage;", block);
         Assert.Contains("Series 1: ValueType=SeriesValueType.Val; Name=; Units=Percent; Characteristic=QuantityCharacteristic.TotalTHD;", block);
@@ -150,14 +143,16 @@ public class PqdifExport : IDisposable
     public void DailyTask_DeletesTheOldestTrendFlickerAndPqdifFilesBeyondTheParCounts()
     {
         SetHeader(40, "2"); // Daily3sPQDays: 3 files
+        SetHeader(42, "14"); // Weekly2hPQDays: 3 files
         SetHeader(43, "3"); // DailyPstPQDays: 4 files
+        SetHeader(44, "7"); // WeeklyPltPQDays: 2 files
         SetHeader(47, "1"); // PqdifDays: 2 files
         Directory.CreateDirectory(Path.Combine(PqData, "PQDIFData"));
         for (int day = 1; day <= 5; day++)
         {
             DateTime written = new DateTime(2026, 11, day);
             string date = written.ToString("yyyyMMdd");
-            foreach (string file in new[] { date + "TrR01_3sec.cfg", date + "TrR01_3sec.dat", date + "FkrR01.cfg", date + "FkrR01.dat", date + "TrR01.dat", Path.Combine("PQDIFData", date + "R01.pqd") })
+            foreach (string file in new[] { date + "TrR01_3sec.cfg", date + "TrR01_3sec.dat", date + "FkrR01.cfg", date + "FkrR01.dat", date + "TrR01.dat", date + "TrR01_Weekly.dat", date + "FkrR01_Weekly.dat", Path.Combine("PQDIFData", date + "R01.pqd") })
             {
                 File.WriteAllText(Path.Combine(PqData, file), "");
                 File.SetLastWriteTime(Path.Combine(PqData, file), written);
@@ -172,6 +167,8 @@ public class PqdifExport : IDisposable
         Assert.Equal(new[] { "20261103TrR01_3sec.cfg", "20261104TrR01_3sec.cfg", "20261105TrR01_3sec.cfg" }, Left(PqData, "*TrR01_3sec.cfg"));
         Assert.Equal(new[] { "20261102FkrR01.dat", "20261103FkrR01.dat", "20261104FkrR01.dat", "20261105FkrR01.dat" }, Left(PqData, "*FkrR01.dat"));
         Assert.Equal(5, Left(PqData, "*TrR01.dat").Length); // 10 min trend keeps 31
+        Assert.Equal(new[] { "20261103TrR01_Weekly.dat", "20261104TrR01_Weekly.dat", "20261105TrR01_Weekly.dat" }, Left(PqData, "*TrR01_Weekly.dat"));
+        Assert.Equal(new[] { "20261104FkrR01_Weekly.dat", "20261105FkrR01_Weekly.dat" }, Left(PqData, "*FkrR01_Weekly.dat"));
         Assert.Equal(new[] { "20261105R01.pqd", "20261214R01.pqd" }, Left(Path.Combine(PqData, "PQDIFData"), "*.pqd"));
     }
 

@@ -258,11 +258,11 @@ namespace RaldeRia.Services
                 // example "20240712TrR07_3sec" for RecID 07.
                 FPatternPq3s = FPrefixPqTr + RecIdStr + "_3sec";
                 FPatternPq10m = FPrefixPqTr + RecIdStr;
-                FPatternPq2h = FPrefixPqTr + RecIdStr + "_weekly";
+                FPatternPq2h = FPrefixPqTr + RecIdStr + "_Weekly";
                 FPatternVSTH = FPrefixPqHar + RecIdStr + "T*A*_VShort_3sec_Daily";
                 FPatternSTH = FPrefixPqHar + RecIdStr + "T*A*_Short_10min_Weekly";
                 FPatternPqPst = FPrefixPqFkr + RecIdStr;
-                FPatternPqPlt = FPrefixPqFkr + RecIdStr + "_weekly";
+                FPatternPqPlt = FPrefixPqFkr + RecIdStr + "_Weekly";
                 FPatternPqdif = "????????R" + RecIdStr;
                 // Only the recorder's "P"-prefixed records match this pattern; PostProcessFaults
                 // drops the "P" from the records it rewrites.
