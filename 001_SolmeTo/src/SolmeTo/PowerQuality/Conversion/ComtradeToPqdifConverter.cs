@@ -128,9 +128,10 @@ namespace SolmeTo.PowerQuality.Conversion
                     {
                         foreach (int chIndex in m_channelMap)
                         {
-                            // Map entries are checked against the raw analog count from the cfg. A
+                            // Map entries are checked against the analog count from the cfg, or
+                            // against the group count (a third of it) for trend data. A
                             // single bad index rejects the whole capture.
-                            if (chIndex < 0 || chIndex >= Schema.AnalogChannels.Length)
+                            if (chIndex < 0 || chIndex >= (m_isTrend ? Schema.AnalogChannels.Length / 3 : Schema.AnalogChannels.Length))
                             {
                                 Share.WriteLine($"Invalid channel map index ({chIndex}) for {CfgFilePath}", false, true);
                                 return false;
@@ -706,7 +707,7 @@ namespace SolmeTo.PowerQuality.Conversion
                     if (info.IsTrend)
                     {
                         // Trend channel names carry a 4-character prefix; strip it to keep the original name
-                        channelName = channelName.Substring(4);
+                        channelName = channelName.Length > 4 ? channelName.Substring(4) : string.Empty;
                     }
 
                     if (string.IsNullOrWhiteSpace(channelName))
