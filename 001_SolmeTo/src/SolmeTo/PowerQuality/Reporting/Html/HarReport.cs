@@ -171,7 +171,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
             if (harmonicLimits != null && harData != null && flags != null && harmonicLimits.Standard != Limits.StandardType.NoStandard)
             {
                 string complianceStatus = "PASS";
-                float[] individualHarmonic = harmonicLimits.Ieee2800Limits.IndividualHarmonic;
+                float[] individualHarmonic = harmonicLimits.Standard == Limits.StandardType.IEEE2800 ? harmonicLimits.Ieee2800Limits.IndividualHarmonic : harmonicLimits.CustomerDefined.IndividualHarmonic;
                 float maxValue;
                 int maxIndex;
                 for (int index2 = 1, index1 = 0; index2 < 50; ++index2, ++index1)
@@ -190,7 +190,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                         strArray[index2][4] = "PASS";
                     strArray[index2][5] = AppMath.GetTimeFrom28800Daily(maxIndex);
                 }
-                float distortion = harmonicLimits.Ieee2800Limits.Distortion;
+                float distortion = harmonicLimits.Standard == Limits.StandardType.IEEE2800 ? harmonicLimits.Ieee2800Limits.Distortion : harmonicLimits.CustomerDefined.Distortion;
                 strArray[0][3] = AppMath.PercentWithinLimitWithFlag(harData[49], distortion, flags, out maxValue, out maxIndex).ToString("F3");
                 strArray[0][1] = (maxValue * 100f).ToString("F3");
                 strArray[0][2] = (distortion * 100f).ToString("F3");
@@ -439,7 +439,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                 {
                     int index2 = sectionIndex[index1];
                     if (repDataSetCHD[index1].Channels[index2].Rows == null || repDataSetCHD[index1].Channels[index2].Rows.Count != 50)
-                        break;
+                        continue;
                     for (int index3 = 0; index3 < 50; ++index3)
                     {
                         string[] row = repDataSetCHD[index1].Channels[index2].Rows[index3];
@@ -492,7 +492,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                 {
                     int index2 = sectionIndex[index1];
                     if (repDataSetCHD[index1].Channels[index2].Rows == null || repDataSetCHD[index1].Channels[index2].Rows.Count != 50)
-                        break;
+                        continue;
                     for (int index3 = 0; index3 < 50; ++index3)
                     {
                         string[] row = repDataSetCHD[index1].Channels[index2].Rows[index3];
