@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.Eventing.Reader;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -75,9 +76,11 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
             for (int i = 0; i < input.Length; i++) {
                 sb.Append("[");
                 for (int j = 0; j < input[i].Length; j++) {
-                    // Cell text goes between quotes as it is; Deserialize1D reads it back by
-                    // scanning to the next quote not preceded by a backslash.
-                    sb.Append("\"").Append(input[i][j]).Append("\"");
+                    // Cell text goes between quotes with backslashes and quotes escaped;
+                    // Deserialize1D reads it back by scanning to the next quote not preceded by a
+                    // backslash.
+                    sb.Append("\"").Append(input[i][j]?.Replace("\\", "\\\\").Replace("\"", "\\\""))
+                      .Append("\"");
                     if (j < input[i].Length - 1) sb.Append(",");
                 }
                 sb.Append("]");
@@ -166,7 +169,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
             }
             sb.Append("[");
             for (int i = 0; i < input.Length; i++) {
-                sb.Append(input[i].ToString(format));
+                sb.Append(input[i].ToString(format, CultureInfo.InvariantCulture));
                 if (i < input.Length - 1) sb.Append(",");
             }
             sb.Append("]");
