@@ -617,21 +617,19 @@ namespace SolmeTo.PowerQuality.Reporting.Html
 
         /// <summary>
         /// Determines whether spaces around the given token are removed:
-        /// '!', '&amp;', '(', ')', '+', ',', '-', ':', ';', '&lt;', '=', '>', '?', '{', '|', '}'.
+        /// '!', '&amp;', '(', ')', ',', ':', ';', '&lt;', '=', '>', '?', '{', '|', '}'.
         /// </summary>
         private static bool CheckSpecialChars(char c)
         {
-            // Only these characters lose the spaces around them. Spaces around '.', '*', '/' and
-            // '[' stay, so "a * b" is left as is.
+            // Only these characters lose the spaces around them. Spaces around '+', '-', '.', '*',
+            // '/' and '[' stay, so "a * b" and "calc(a + b)" are left as is.
             switch (c)
             {
                 case '!':
                 case '&':
                 case '(':
                 case ')':
-                case '+':
                 case ',':
-                case '-':
                 case ':':
                 case ';':
                 case '<':
