@@ -195,7 +195,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
             var (start_i, end_i) = GotoTagTextIndex("<script class='rpDat'>",
                                                     "</script>",
                                                     searchStart_i, searchEnd_i);
-            if (start_i > end_i) {
+            if (start_i < 0 || start_i > end_i) {
                 _isInJasonSection = false;
             } else _isInJasonSection = true;
         }
