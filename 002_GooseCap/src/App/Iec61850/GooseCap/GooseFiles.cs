@@ -212,7 +212,10 @@ namespace App.Iec61850.GooseCap
         private static int GetInt32(byte[] buffer, int start, int count)
         {
             byte[] subbuffer = Subbuffer(buffer, start, count);
-            return BitConverter.ToInt32(subbuffer, 0);
+            int value = BitConverter.ToInt32(subbuffer, 0);
+            if (count > 0 && count < 4 && (subbuffer[count - 1] & 0x80) != 0)
+                value |= -1 << (8 * count);
+            return value;
         }
         private static Single GetSingle(byte[] buffer, int start, int count)
         {
@@ -324,6 +327,11 @@ namespace App.Iec61850.GooseCap
                         {
                             i++;
                             frameTypeLength = buffer[i + 1];
+                        }
+                        else if (buffer[i + 1] == 0x82)
+                        {
+                            i += 2;
+                            frameTypeLength = (buffer[i] << 8) | buffer[i + 1];
                         }
 
                         int j;
