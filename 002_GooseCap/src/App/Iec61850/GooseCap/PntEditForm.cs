@@ -396,7 +396,12 @@ namespace App.Iec61850.GooseCap
                 File.Copy(GparPath, GparBakPath, true);
 
                 // duplicate the temp file to be the new one
-                File.Copy(GparTempPath, GparPath, true);
+                GparStream.Flush();
+                GparStream.Position = 0;
+                using (FileStream gparOut = File.Create(GparPath))
+                {
+                    GparStream.CopyTo(gparOut);
+                }
                 // Must be set before Close, otherwise PntEditFormClosing would ask the user to
                 // discard changes that were just saved.
                 GparSaved = true;
