@@ -64,7 +64,7 @@ namespace GooseCap
 
 							//Read gpar global setting. Retransmit "cap" or "nocap".
 							temp = reader["retrans"];
-							CapRetrans = RetransTypes[temp];
+							if (temp != null) CapRetrans = RetransTypes[temp];
 							break;
 						case "DEVICE":
 							//Create element and calculate indices.
@@ -117,7 +117,7 @@ namespace GooseCap
 							GoDevs[numGoDevs].Points[numGoPoints] = new GoosePoint();
 
 							//Get the type of point (null: normal, else:"stVal", "q", "t").
-							temp = reader["type"];
+							temp = reader["type"] ?? "";
 							if (reader.Read())
 							{	GoDevs[numGoDevs].Points[numGoPoints].Type = DaTypes[temp];
 
@@ -209,7 +209,11 @@ namespace GooseCap
 		}
 
 		private static Int32 GetInt32(Byte[] buffer, Int32 start, Int32 count)
-		{	return BitConverter.ToInt32(Subbuffer(buffer, start, count), 0);
+		{	Byte[] buffer16 = Subbuffer(buffer, start, count);
+			if (count > 0 && count < 4 && (buffer[start] & 0x80) != 0)                 //Sign extension.
+			{	for (int i = count; i < 4; i++) buffer16[i] = 0xFF;
+			}
+			return BitConverter.ToInt32(buffer16, 0);
 		}
 
 		private static Single GetSingle(Byte[] buffer, Int32 start, Int32 count)
