@@ -289,7 +289,7 @@ namespace GooseCap
 
         private void AutoStart()
         {
-            if (LoadSuccessful && LoadDefaultCapDevice())
+            if (LoadSuccessful && LoadDefaultCapDevice() && DefaultCapDeviceIndex > 0)
             {
                 DevListCBox.SelectedIndex = DefaultCapDeviceIndex;
                 StartSelectedDevice();
@@ -1040,12 +1040,12 @@ namespace GooseCap
                             // Tag format is "<" + DfrStart tag + SerRun tag + ">" at the start of
                             // the point name. A malformed tag stops the drain and closes the
                             // application.
-                            if (TimedGoosePoints[GooseNum].Description[0] != '<') {
+                            if (TimedGoosePoints[GooseNum].Description.Length == 0 || TimedGoosePoints[GooseNum].Description[0] != '<') {
                                 ElmeVo.Share.WriteLine("Error: Goose Tag format missing '<' at index 0.", true, true);
                                 IsGooseRecordError = 3;
                                 break;
                             }
-                            if (TimedGoosePoints[GooseNum].Description[3] != '>') {
+                            if (TimedGoosePoints[GooseNum].Description.Length < 4 || TimedGoosePoints[GooseNum].Description[3] != '>') {
                                 ElmeVo.Share.WriteLine("Error: Goose Tag format missing '>' at index 3", true, true);
                                 IsGooseRecordError = 4;
                                 break;
@@ -1235,7 +1235,10 @@ namespace GooseCap
                     // The dat file is moved before the cfg file. While its move fails, the same
                     // record is retried on each pass and is given up only after 30 further
                     // failures; it is then moved out without GOOSE channels being added.
-                    ElmeVo.Share.MoveAndReplace(fDatPath, fDatBackupPath);
+                    // A dat file already in backup from an earlier pass, whose cfg move failed,
+                    // counts as moved.
+                    if (File.Exists(fDatPath) || !File.Exists(fDatBackupPath))
+                        ElmeVo.Share.MoveAndReplace(fDatPath, fDatBackupPath);
                     bakDatSuccess = true;
                 }
                 catch (Exception ex)
