@@ -299,7 +299,7 @@ namespace GooseCap
         {
             if (LoadSuccessful)
             {
-                if(LoadDefaultCapDevice())
+                if(LoadDefaultCapDevice() && DefaultCapDeviceIndex > 0)
                 {
                     DevListCBox.SelectedIndex = DefaultCapDeviceIndex;
                     StartSelectedDevice();
@@ -621,9 +621,9 @@ namespace GooseCap
                 }
 
                 CloseCaptureDevice();
-                CloseStream();
 
                 ReadPcapThreadMsg();
+                CloseStream();
                 MsgFIFORead_i = 0;
                 MsgFIFOWrite_i = 0;
                 PerpetualDelayCounter = -10;
@@ -669,6 +669,7 @@ namespace GooseCap
                             bool ddd = false;
                             for (int i = 0, goosePointCounter = 0; i < GoDevices[deviceId].NumPoints; i++)
                             {
+                                bool pointDropped = false;
                                 if (GoDevices[deviceId].Points[i].IsCapture)
                                 {
                                     if (!GooseFramePoint.Equals(PrevGoFrame[deviceId].Points[i], currFrame.Points[i]))  //若写入的数据与上一帧不同则
@@ -780,19 +781,18 @@ namespace GooseCap
                                             else
                                             {
                                                 ddd = true;
+                                                pointDropped = true;
                                             }
                                         }
                                     }
                                     goosePointCounter++;
                                 }
-                                PrevGoFrame[deviceId].Points[i] = currFrame.Points[i];
+                                if (!pointDropped)
+                                    PrevGoFrame[deviceId].Points[i] = currFrame.Points[i];
                             }
-                            if (ddd)
-                            {
-                                if (!IsInitialFrame[deviceId])
-                                    PrevGoFrame[deviceId].StatusNum = currFrame.StatusNum;
-                            }
-                            else
+                            // A dropped point keeps the previous status number, so the retransmitted frame
+                            // is processed again.
+                            if (!ddd)
                             {
                                 IsInitialFrame[deviceId] = false;
                                 PrevGoFrame[deviceId].StatusNum = currFrame.StatusNum;
@@ -1311,7 +1311,10 @@ namespace GooseCap
                 bool succeededToMoveDat = false;
                 try
                 {
-                    Share.MoveAndReplace(datPath, datBackupPath);
+                    // A dat file already in backup from an earlier pass, whose cfg move failed,
+                    // counts as moved.
+                    if (File.Exists(datPath) || !File.Exists(datBackupPath))
+                        Share.MoveAndReplace(datPath, datBackupPath);
                     succeededToMoveDat = true;
                 }
                 catch (Exception ex)
