@@ -527,13 +527,11 @@ namespace SolmeTo.Shared
                     // Backup moves the file away before the new one is written, so a failed write
                     // leaves no file under fname.
                     Backup(fname);
-                    SaveToFile(list, fname);
-                    return false;
+                    return SaveToFile(list, fname);
                 }
                 else
                 {
-                    SaveToFile(list, fname);
-                    return false;
+                    return SaveToFile(list, fname);
                 }
             }
             catch (Exception ex)
@@ -574,8 +572,8 @@ namespace SolmeTo.Shared
                     (name, fext) = Share.GetNameExtension(fileName);
 
                     // Takes the first free number from 000 to 999. When all are taken, the oldest
-                    // by creation time is reused, and MoveFileWithRetry then fails on the existing
-                    // target.
+                    // by creation time is reused, and MoveAndReplaceWithRetry then replaces the
+                    // existing target.
                     string newName = Share.GetBackNumber(dirName, name);
 
                     string newFileName = name + "." + newName;
@@ -583,14 +581,12 @@ namespace SolmeTo.Shared
                     string sourceFile = Path.Combine(dirName, fileName);
                     string destFile = Path.Combine(dirName, newFileName);
 
-                    Share.MoveFileWithRetry(sourceFile, destFile);
-                    SaveToFile(list, fname);
-                    return false;
+                    Share.MoveAndReplaceWithRetry(sourceFile, destFile);
+                    return SaveToFile(list, fname);
                 }
                 else
                 {
-                    SaveToFile(list, fname);
-                    return false;
+                    return SaveToFile(list, fname);
                 }
             }
             catch (Exception ex)
