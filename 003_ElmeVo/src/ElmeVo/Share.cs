@@ -252,14 +252,11 @@ namespace ElmeVo
                     // away and SaveToFile recreates it.
                     Backup(fname);
 
-                    SaveToFile(list, fname);
-
-                    return false;
+                    return SaveToFile(list, fname);
                 }
                 else
                 {
-                    SaveToFile(list, fname);
-                    return false;
+                    return SaveToFile(list, fname);
                 }
             }
             catch (Exception ex)
@@ -301,23 +298,21 @@ namespace ElmeVo
                     (name, ext) = GetNameExtension(basename);
 
                     // Picks the first free "name.NNN" (000..999) in dir, or the oldest of the
-                    // thousand once all exist. The live file is then moved there, so an existing
-                    // backup in that slot makes File.Move throw.
+                    // thousand once all exist. The live file is then moved there, replacing any
+                    // existing backup in that slot.
                     string backup = GetBackNumber(dir, name);
 
                     string bakname = name + "." + backup;
 
                     string fullname = Path.Combine(dir, basename);
                     string fullbakname = Path.Combine(dir, bakname);
-                    File.Move(fullname, fullbakname);
+                    MoveAndReplace(fullname, fullbakname);
 
-                    SaveToFile(list, fname);
-                    return false;
+                    return SaveToFile(list, fname);
                 }
                 else
                 {
-                    SaveToFile(list, fname);
-                    return false;
+                    return SaveToFile(list, fname);
                 }
             }
             catch (Exception ex)
