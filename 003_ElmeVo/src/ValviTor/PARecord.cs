@@ -2353,7 +2353,7 @@ namespace ValviTor
                         p = Rec.t[i].ach_i[0];
                         if (!(Rec.a[p].vcflag == 'v' || Rec.a[p].vcflag == 'c'))
                         {
-                            Share.WriteLine(string.Format("Warning: PQ Harmonic: T{0}A{1} ({2}", i + 1, p + 1, AnTypeStr(Rec.a[p].vcflag)) + ") Will not be processed - only v(Vac) or c(Aac) is valid for PQ Harmonic.", false, true);
+                            Share.WriteLine(string.Format("Warning: PQ Harmonic: T{0}A{1} ({2}", i + 1, p + 1, AnTypeStr(p)) + ") Will not be processed - only v(Vac) or c(Aac) is valid for PQ Harmonic.", false, true);
                             continue;
                         }
 
