@@ -302,7 +302,12 @@ namespace GooseCap
                 // survives in the .bak file. The order matters: copying the temp file first would
                 // put the new content into the backup.
                 File.Copy(GparPath, GparBakPath, true);
-                File.Copy(GparTempPath, GparPath, true);
+                _GparStream.Flush();
+                _GparStream.Position = 0;
+                using (FileStream gparOut = File.Create(GparPath))
+                {
+                    _GparStream.CopyTo(gparOut);
+                }
 
                 GparSaved = true;
 
