@@ -75,10 +75,12 @@ namespace GooseCap.Tests
                 Assert.True(File.Exists(Path.Combine(rig.SerDir, "R01New.gend")));
                 Assert.Equal(0, new FileInfo(Path.Combine(rig.SerDir, "R01Store.gser")).Length);
 
+                rig.Feed(Goose.Dev1(3, false, false, true, T1.AddSeconds(1)));   // still queued at the stop
                 using (var answer = new Answer(DialogResult.Yes))
                     Priv.Call(rig.Form, "StartStopClick", null, EventArgs.Empty);
                 Assert.False(rig.IsRunning);
                 Assert.Contains("Capture stopped.", rig.Log);
+                Assert.Equal($"s,{Local(T1.AddSeconds(1))},G1,O,N,-,\"<aR>Breaker trip\"", rig.Gser().Last());
             }
         }
 

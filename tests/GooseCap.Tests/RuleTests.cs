@@ -87,6 +87,24 @@ namespace GooseCap.Tests
             }
         }
 
+        [Fact]
+        public void ChangeDroppedFromAFullBuffer_IsTakenFromTheRetransmittedFrame()
+        {
+            using (var rig = new Rig())
+            {
+                // 3 initial events and 3996 changes fill the 4000 slots, one of which stays free.
+                uint st;
+                for (st = 1; st < 3998; st++) rig.Feed(Goose.Dev1(st, st % 2 == 0, false, true));
+                byte[] dropped = Goose.Dev1(st, st % 2 == 0, false, true, T1);
+                rig.Feed(dropped);
+                rig.Pump();
+                rig.Feed(dropped);                                       // sent again with the same stNum
+                rig.Pump();
+                Assert.Contains(",G1,a,A,-,", rig.Gser().Last());
+                Assert.Equal(3997, rig.Gser().Count(l => l.StartsWith("s,")));
+            }
+        }
+
         // ---- Point tags: state letters and DFR start ----
 
         [Theory]
@@ -128,6 +146,12 @@ namespace GooseCap.Tests
             Assert.Equal(2, devs[1].StartCapPoints);
             Assert.True(devs[1].Points[0].IsNormalOpen);
             Assert.Equal('n', devs[1].Points[0].DfrStartType);
+
+            // Without retrans, retransmissions are not captured; a DA without type is a plain point.
+            devs = new GooseDevicesCollection(new MemoryStream(Encoding.UTF8.GetBytes(
+                xml.Replace(" retrans=\"cap\"", "").Replace("<DA type=\"q\">", "<DA>"))));
+            Assert.False(devs.CapRetrans);
+            Assert.Equal("None", devs[0].Points[5].Type.ToString());
         }
 
         // ---- The COMTRADE rewrite of the fault-record merge ----
