@@ -2150,7 +2150,7 @@ namespace RaldeRia.Services
                                         if (jsonArrEnd < 0) isNoValueAdd = true;
                                         else
                                         {
-                                            (arrAdd[1], arrAdd[2], arrAdd[3], arrAdd[4]) = GetMaxValueFromDailyHarReportntsExJason(html, jsonArrStart, jsonArrEnd);
+                                            (arrAdd[1], arrAdd[2], arrAdd[3], arrAdd[4]) = GetMaxValueFromDailyHarReportntsExJson(html, jsonArrStart, jsonArrEnd);
                                         }
                                     }
                                 }
@@ -2217,7 +2217,7 @@ namespace RaldeRia.Services
         /// example gives ("Order-17", "2.094"), while spans under 27 chars or missing labels give
         /// "N/A".
         /// </summary>
-        public static (string s0, string s1, string s2, string s3) GetMaxValueFromDailyHarReportntsExJason(string html, int start_i, int end_i)
+        public static (string s0, string s1, string s2, string s3) GetMaxValueFromDailyHarReportntsExJson(string html, int start_i, int end_i)
         {
             string topValueVSTH_S0 = "N/A", topValueVSTH_S = "N/A", rangeValueVSTH_S0 = "N/A", rangeValueVSTH_S = "N/A";
             if (end_i - start_i < 27) return (topValueVSTH_S0, topValueVSTH_S, rangeValueVSTH_S0, rangeValueVSTH_S);

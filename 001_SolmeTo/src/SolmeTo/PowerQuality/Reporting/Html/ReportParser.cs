@@ -13,7 +13,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
         /// Set once the rpDat script has been found; every other locator clears it, so GetJsonData
         /// and GetJsonLink search again after any other move.
         /// </summary>
-        private bool _isInJasonSection;
+        private bool _isInJsonSection;
 
         public int SectionStart { get; private set; }
         public int SectionEnd { get; private set; }
@@ -28,7 +28,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
             I1 = -1;
             I2 = -1;
             _html = html;
-            _isInJasonSection = false;
+            _isInJsonSection = false;
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
         /// on the section number. SectionEnd is the next marker or the end of the text.
         /// </summary>
         public bool NextSection() {
-            _isInJasonSection = false;
+            _isInJsonSection = false;
             if (SectionEnd < 0) { // first search as a later I1, I2 are set.
                 SectionStart = _html.IndexOf("<div id='RpSec", SectionStart, StringComparison.Ordinal);
                 if (SectionStart < 0) return true;
@@ -53,7 +53,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
         }
 
         public string GetH2Text() {  // Get report section title text
-            _isInJasonSection = false;
+            _isInJsonSection = false;
             return GetTagText("<h2>", "</h2>");
         }
 
@@ -95,11 +95,11 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
         /// ReportSections line, the push line, the tableId line, then the data line.
         /// </summary>
         public string[][] GetJsonData(int searchStart_i = -1, int searchEnd_i = -1) {
-            if (!_isInJasonSection) {
+            if (!_isInJsonSection) {
                 if (searchStart_i <0) searchStart_i = SectionStart;
                 if (searchEnd_i <0) searchEnd_i = SectionEnd;
-                GotoJasonSection(searchStart_i, searchEnd_i);
-                if (!_isInJasonSection) return null;
+                GotoJsonSection(searchStart_i, searchEnd_i);
+                if (!_isInJsonSection) return null;
             }
             // I1 points to start after the opening script tag.
             // I2 points right after the closing script tag.
@@ -145,11 +145,11 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
             }
         }
         public string[] GetJsonLink(int searchStart_i = -1, int searchEnd_i = -1) {
-            if (!_isInJasonSection) {
+            if (!_isInJsonSection) {
                 if (searchStart_i <0) searchStart_i = SectionStart;
                 if (searchEnd_i <0) searchEnd_i = SectionEnd;
-                GotoJasonSection(searchStart_i, searchEnd_i);
-                if (!_isInJasonSection) return null;
+                GotoJsonSection(searchStart_i, searchEnd_i);
+                if (!_isInJsonSection) return null;
             }
             // I1 points to start after the opening script tag.
             // I2 points right after the closing script tag.
@@ -191,19 +191,19 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
             }
         }
         
-        private void GotoJasonSection(int searchStart_i, int searchEnd_i) {
+        private void GotoJsonSection(int searchStart_i, int searchEnd_i) {
             var (start_i, end_i) = GotoTagTextIndex("<script class='rpDat'>",
                                                     "</script>",
                                                     searchStart_i, searchEnd_i);
             if (start_i < 0 || start_i > end_i) {
-                _isInJasonSection = false;
-            } else _isInJasonSection = true;
+                _isInJsonSection = false;
+            } else _isInJsonSection = true;
         }
 
         // Locate the indexes to a tag text and set I1, I2 to them.
         public (int textStart, int textEnd) GotoTagTextIndex(string openingTag, string closingTag, 
                                                              int searchStart_i = -1, int searchEnd_i = -1) {
-            _isInJasonSection = false;
+            _isInJsonSection = false;
             if (searchStart_i < 0) searchStart_i = SectionStart; // Default to current section
             if (searchEnd_i < 0) searchEnd_i = SectionEnd;   // Default to current section
             // Find opening tag
@@ -220,14 +220,14 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
         /// Values outside the current section or in reverse order are ignored without notice.
         /// </summary>
         public void SetI1I2(int newI1, int newI2) {
-            _isInJasonSection = false;
+            _isInJsonSection = false;
             if (SectionStart <= newI1 && newI1 <= newI2 && newI2 <= SectionEnd) {
                 I1 = newI1;
                 I2 = newI2;
             } 
         }
         public void SetI2(int newI2) {
-            _isInJasonSection = false;
+            _isInJsonSection = false;
             if (I1 < newI2 && newI2 <= SectionEnd) I2 = newI2;
         }
         public (int startIdx, int endIdx) GetCommentIndex() {
