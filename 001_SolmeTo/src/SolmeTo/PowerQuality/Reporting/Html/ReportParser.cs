@@ -104,41 +104,41 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
             // I1 points to start after the opening script tag.
             // I2 points right after the closing script tag.
             // Skip [EOL]:
-            int Qua = I1;
-            while (_html[Qua] == '\n') Qua++; 
+            int lineEnd_i = I1;
+            while (_html[lineEnd_i] == '\n') lineEnd_i++; 
             // Jump to the start of data: skip three lines.
             for (int i = 0; i < 3; i++) {
                 // Three line breaks lead to the data line.
-                Qua = _html.IndexOf_SE('\n', Qua, I2) + 1;
-                if (Qua <= 0) return null;
+                lineEnd_i = _html.IndexOf_SE('\n', lineEnd_i, I2) + 1;
+                if (lineEnd_i <= 0) return null;
             }
-            int Qsb = Qua;
-            Qua = _html.IndexOf_SE('\n', Qsb, I2) + 1; // Find start of line after data line
-            if (Qua <= 0) return null;
+            int lineStart_i = lineEnd_i;
+            lineEnd_i = _html.IndexOf_SE('\n', lineStart_i, I2) + 1; // Find start of line after data line
+            if (lineEnd_i <= 0) return null;
             // Now find "data:".
-            int Qlid = -1;
+            int valueStart_i = -1;
             // If "data:" is not on the expected line, the following lines up to I2 are tried.
-            while (Qua > 1) {
-                Qlid = _html.IndexOf_SE("data:", Qsb, Qua);
-                if (Qlid < 0) {
-                    Qsb = Qua;
-                    Qua = _html.IndexOf_SE('\n', Qsb, I2) + 1;
+            while (lineEnd_i > 1) {
+                valueStart_i = _html.IndexOf_SE("data:", lineStart_i, lineEnd_i);
+                if (valueStart_i < 0) {
+                    lineStart_i = lineEnd_i;
+                    lineEnd_i = _html.IndexOf_SE('\n', lineStart_i, I2) + 1;
                 } else {
                     break;
                 }
-            } // end while (Qua > 1)
-            if (Qua < 0) return null; // No new line found
-            Qlid += 5;
-            while (_html[Qlid] == ' ') Qlid++; // Skip leading spaces
-            // Qua is the start of the next line; minus 2 drops the newline and the comma before
+            } // end while (lineEnd_i > 1)
+            if (lineEnd_i < 0) return null; // No new line found
+            valueStart_i += 5;
+            while (_html[valueStart_i] == ' ') valueStart_i++; // Skip leading spaces
+            // lineEnd_i is the start of the next line; minus 2 drops the newline and the comma before
             // it. For "  data: [["1"]],\n" the range runs from the first '[' to the last ']',
             // since the end index is exclusive.
-            Qua -= 2;  // Skip "\n" and " "
-            // _html : Qlid, [ , ..., ], +  Qua
-            // _html : Qsb , [ , ..., + , Qua
+            lineEnd_i -= 2;  // Skip "\n" and " "
+            // _html : valueStart_i, [ , ..., ], +  lineEnd_i
+            // _html : lineStart_i , [ , ..., + , lineEnd_i
             try {
                 // An exception while parsing gives null, and so does an empty table.
-                string[][] json = JsonConvert.Deserialize2D(_html, Qlid, Qua);
+                string[][] json = JsonConvert.Deserialize2D(_html, valueStart_i, lineEnd_i);
                 return (json != null && json.Length > 0) ? json : null;
             } catch {
                 return null;
@@ -154,38 +154,38 @@ namespace SolmeTo.PowerQuality.Reporting.Html {
             // I1 points to start after the opening script tag.
             // I2 points right after the closing script tag.
             // Skip [EOL]:
-            int Qua = I1;
-            while (_html[Qua] == '\n') Qua++; 
+            int lineEnd_i = I1;
+            while (_html[lineEnd_i] == '\n') lineEnd_i++; 
             // Jump to the start of link: skip six lines.
             for (int i = 0; i < 6; i++) {
                 // Six line breaks pass data, ntsEx and notes to reach the link line.
-                Qua = _html.IndexOf_SE('\n', Qua, I2) + 1;
-                if (Qua <= 0) return null;
+                lineEnd_i = _html.IndexOf_SE('\n', lineEnd_i, I2) + 1;
+                if (lineEnd_i <= 0) return null;
             }
-            int Qsb = Qua;
-            Qua = _html.IndexOf_SE('\n', Qsb, I2) + 1; // Find start of line after link line
-            if (Qua <= 0) return null;
+            int lineStart_i = lineEnd_i;
+            lineEnd_i = _html.IndexOf_SE('\n', lineStart_i, I2) + 1; // Find start of line after link line
+            if (lineEnd_i <= 0) return null;
             // Now find "link:".
-            int Qlid = -1;
-            while (Qua > 1) {
-                Qlid = _html.IndexOf_SE("link:", Qsb, Qua);
-                if (Qlid < 0) {
-                    Qsb = Qua;
-                    Qua = _html.IndexOf_SE('\n', Qsb, I2) + 1;
+            int valueStart_i = -1;
+            while (lineEnd_i > 1) {
+                valueStart_i = _html.IndexOf_SE("link:", lineStart_i, lineEnd_i);
+                if (valueStart_i < 0) {
+                    lineStart_i = lineEnd_i;
+                    lineEnd_i = _html.IndexOf_SE('\n', lineStart_i, I2) + 1;
                 } else {
                     break;
                 }
-            } // end while (Qua > 1)
-            if (Qua < 0) return null; // No new line found
-            Qlid += 5;
-            while (_html[Qlid] == ' ') Qlid++; // Skip leading spaces
+            } // end while (lineEnd_i > 1)
+            if (lineEnd_i < 0) return null; // No new line found
+            valueStart_i += 5;
+            while (_html[valueStart_i] == ' ') valueStart_i++; // Skip leading spaces
             // The link line ends with ',' when lgView follows, or with ']' when the script closes;
             // in both cases Deserialize1D stops when it reaches the end index.
-            Qua -= 2;  // Skip "\n" and " "
-            // _html : Qlid, [ , ..., ], +  Qua
-            // _html : Qsb , [ , ..., + , Qua
+            lineEnd_i -= 2;  // Skip "\n" and " "
+            // _html : valueStart_i, [ , ..., ], +  lineEnd_i
+            // _html : lineStart_i , [ , ..., + , lineEnd_i
             try {
-                return JsonConvert.Deserialize1D(_html, Qlid, Qua);
+                return JsonConvert.Deserialize1D(_html, valueStart_i, lineEnd_i);
             } catch {
                 return null;
             }
