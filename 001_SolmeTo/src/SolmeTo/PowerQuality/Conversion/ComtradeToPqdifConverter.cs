@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using GSF.COMTRADE;
 using GSF.PQDIF.Logical;
-using AvroPhase = GSF.PQDIF.Logical.Phase;
 using SolmeTo.Shared;
 
 namespace SolmeTo.PowerQuality.Conversion
@@ -29,8 +28,8 @@ namespace SolmeTo.PowerQuality.Conversion
             public string ComtradeFilePathNoExt;   // COMTRADE path without file extension
             public bool IsTrend;                   // True: trend data (Max/Avg/Min per channel group)
             public int[] ChannelMap;               // Filter: extracts only the specified analog channel indices
-            public AvroPhase[] Phase;              // Phase metadata assigned to each PQDIF output channel
-            public AvroPhase Phase_Single;         // Fallback phase if Phase array is null
+            public Phase[] Phase;              // Phase metadata assigned to each PQDIF output channel
+            public Phase Phase_Single;         // Fallback phase if Phase array is null
             public QuantityMeasured[] QuantityMeasured;     // PQDIF quantity measured metadata per channel
             public QuantityMeasured QuantityMeasured_Single; // Fallback if null
             public QuantityUnits[] QuantityUnits;     // PQDIF quantity units per channel
@@ -489,9 +488,9 @@ namespace SolmeTo.PowerQuality.Conversion
         /// <param name="quantityCharacteristicID_a">Optional per-output-channel characteristic ID. Null = use quantityCharacteristicID_single.</param>
         /// <param name="needMultipleForPercent_a">Optional per-channel flags for ×100 percentage scaling.</param>
         public void AddComtrade(string comtradeFilePathNoExt, string dataSourceName, string observationName, bool isTrend, int[] channelMap,
-                    AvroPhase[] phase_a = null, QuantityMeasured[] quantityMeasured_a = null, QuantityUnits[] quantityUnits_a = null,
+                    Phase[] phase_a = null, QuantityMeasured[] quantityMeasured_a = null, QuantityUnits[] quantityUnits_a = null,
                     Guid[] quantityCharacteristicID_a = null, bool[] needMultipleForPercent_a = null,
-                    AvroPhase phase_single = AvroPhase.None, QuantityMeasured quantityMeasured_single = QuantityMeasured.None,
+                    Phase phase_single = Phase.None, QuantityMeasured quantityMeasured_single = QuantityMeasured.None,
                     QuantityUnits quantityUnits_single = QuantityUnits.None, Guid? quantityCharacteristicID_single = null,
                     bool needMultipleForPercent_single = false)
         {
