@@ -46,7 +46,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                         case HarReport.HarmonicType.TDD:
                             return HarReport.FillRepCHD519(ReportConstants.CurrentR3, "TDD", harmonicLimits, harData, flags, data99);
                         default:
-                            return HarReport.FillRepCHD519(ReportConstants.EmptyR3, "-", (HarmonicLimits)null, (float[][])null, (bool[])null, (float[])null);
+                            return HarReport.FillRepCHD519(ReportConstants.EmptyR3, "-", null, null, null, null);
                     }
                 // Under IEEE 2800 only TRD has a table; THD and TDD get an empty one with status
                 // "N/A".
@@ -58,14 +58,14 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                             harmonicType = harType;
                             break;
                         default:
-                            return HarReport.FillRepCHD2800OrCD(ReportConstants.EmptyR2, "-", (HarmonicLimits)null, (float[][])null, (bool[])null);
+                            return HarReport.FillRepCHD2800OrCD(ReportConstants.EmptyR2, "-", null, null, null);
                     }
                     switch (harmonicType)
                     {
                         case HarReport.HarmonicType.TRD:
                             return HarReport.FillRepCHD2800OrCD(ReportConstants.CurrentR2, "TRD", harmonicLimits, harData, flags);
                         default:
-                            return HarReport.FillRepCHD2800OrCD(ReportConstants.EmptyR2, "-", (HarmonicLimits)null, (float[][])null, (bool[])null);
+                            return HarReport.FillRepCHD2800OrCD(ReportConstants.EmptyR2, "-", null, null, null);
                     }
                 // Customer-defined and other standards use the 2800-style layout for all three
                 // types, and NoStandard yields "N/A".
@@ -79,7 +79,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                         case HarReport.HarmonicType.THD:
                             return HarReport.FillRepCHD2800OrCD(ReportConstants.VoltageR2, "THD", harmonicLimits, harData, flags);
                         default:
-                            return HarReport.FillRepCHD2800OrCD(ReportConstants.EmptyR2, "-", (HarmonicLimits)null, (float[][])null, (bool[])null);
+                            return HarReport.FillRepCHD2800OrCD(ReportConstants.EmptyR2, "-", null, null, null);
                     }
             }
         }
@@ -258,7 +258,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                             // without null checks, so all five must be given.
                             return HarReport.FillRepCHW519TDD(sectionIndex, date, repDataSetCHD, harmonicLimits, harData, flags, data95, data99);
                         default:
-                            return HarReport.FillRepCHW519THD(sectionIndex, date, repDataSetCHD, (HarmonicLimits)null, (float[][])null, (bool[])null, (float[])null);
+                            return HarReport.FillRepCHW519THD(sectionIndex, date, repDataSetCHD, null, null, null, null);
                     }
                 case Limits.StandardType.IEEE2800:
                     HarReport.HarmonicType harmonicType;
@@ -268,14 +268,14 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                             harmonicType = harType;
                             break;
                         default:
-                            return HarReport.FillRepCHW2800OrCD(sectionIndex, date, ReportConstants.EmptyR2, "-", repDataSetCHD, (HarmonicLimits)null, (float[][])null, (bool[])null);
+                            return HarReport.FillRepCHW2800OrCD(sectionIndex, date, ReportConstants.EmptyR2, "-", repDataSetCHD, null, null, null);
                     }
                     switch (harmonicType)
                     {
                         case HarReport.HarmonicType.TRD:
                             return HarReport.FillRepCHW2800OrCD(sectionIndex, date, ReportConstants.CurrentR2, "TRD", repDataSetCHD, harmonicLimits, harData, flags);
                         default:
-                            return HarReport.FillRepCHW2800OrCD(sectionIndex, date, ReportConstants.EmptyR2, "-", repDataSetCHD, (HarmonicLimits)null, (float[][])null, (bool[])null);
+                            return HarReport.FillRepCHW2800OrCD(sectionIndex, date, ReportConstants.EmptyR2, "-", repDataSetCHD, null, null, null);
                     }
                 // Customer-defined limits, and any other standard, use the 2800-style layout. With
                 // NoStandard the table holds labels only.
@@ -289,7 +289,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                         case HarReport.HarmonicType.THD:
                             return HarReport.FillRepCHW2800OrCD(sectionIndex, date, ReportConstants.VoltageR2, "THD", repDataSetCHD, harmonicLimits, harData, flags);
                         default:
-                            return HarReport.FillRepCHW2800OrCD(sectionIndex, date, ReportConstants.EmptyR2, "-", repDataSetCHD, (HarmonicLimits)null, (float[][])null, (bool[])null);
+                            return HarReport.FillRepCHW2800OrCD(sectionIndex, date, ReportConstants.EmptyR2, "-", repDataSetCHD, null, null, null);
                     }
             }
         }
@@ -408,7 +408,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
             }
             // Missing input gives labels only and null status arrays, where the daily tables give
             // "N/A".
-            return (headerCells: harmonicLimitsWeekly, data: strArray, complianceStatus: (string[])null, complianceStatusesByDay: (string[])null);
+            return (headerCells: harmonicLimitsWeekly, data: strArray, complianceStatus: null, complianceStatusesByDay: null);
         }
 
         /// <summary>
@@ -625,7 +625,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
             // With no data, the header and row-0 labels are replaced by empty placeholders.
             harmonicLimitsWeeklyThd[0][0] = ReportConstants.EmptyR3;
             strArray[0][0] = "-";
-            return (headerCells: harmonicLimitsWeeklyThd, data: strArray, complianceStatus: (string[])null, complianceStatusesByDay: (string[])null);
+            return (headerCells: harmonicLimitsWeeklyThd, data: strArray, complianceStatus: null, complianceStatusesByDay: null);
         }
 
         /// <summary>
