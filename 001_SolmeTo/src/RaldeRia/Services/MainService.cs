@@ -1601,7 +1601,7 @@ namespace RaldeRia.Services
                     string pathSTHY99_DAT = Path.Combine(FDirPqHarData, fileNameSTHY99 + ".dat");
 
                     // Read data
-                    float[][] iHarData = AppComtrade.ReadHarmonicComtrade(likelyDatPath, 28800);
+                    float[][] iHarData = AppComtrade.ReadHarmonicComtrade(likelyDatPath, AppConst.N3SEC_A_DAY);
 
                     if (!File.Exists(pathSTHW_CFG))
                     {
@@ -1617,7 +1617,7 @@ namespace RaldeRia.Services
                         #region Create weekly dat
                         // A new weekly file gets 1008 empty rows, 144 ten-minute rows for each of
                         // 7 days, so the seek below always lands inside it.
-                        AppComtrade.MakeEmptyDatFile(pathSTHW_DAT, 1008, 200);
+                        AppComtrade.MakeEmptyDatFile(pathSTHW_DAT, AppConst.N10MIN_A_WEEK, 200);
                         #endregion
                     }
 
@@ -1674,11 +1674,11 @@ namespace RaldeRia.Services
                     // no flags, so an all-false mask keeps every sample.
                     int flagIdx = MainPqFlag.PqFlagIndexOfAn[IdvHarAi[i] + 1];
                     bool[] flagPointsToBlock;
-                    if (flagIdx < 0) flagPointsToBlock = new bool[28800];
+                    if (flagIdx < 0) flagPointsToBlock = new bool[AppConst.N3SEC_A_DAY];
                     else
                     {
                         List<PqFlagPoint> pqAnFlagPoints = MainPqFlag.PqAnFlagPoints[flagIdx];
-                        flagPointsToBlock = PqFlag.FlagPointsToBoolArray(pqAnFlagPoints, 28800, 1);
+                        flagPointsToBlock = PqFlag.FlagPointsToBoolArray(pqAnFlagPoints, AppConst.N3SEC_A_DAY, 1);
                     }
 
                     float[] p99_daily = new float[50];
@@ -1844,16 +1844,16 @@ namespace RaldeRia.Services
                     string pathPrev95Dat = Path.Combine(FDirPqHarData, fileNamePrev95 + ".dat");
 
                     // Read data
-                    float[][] iHarData = AppComtrade.ReadHarmonicComtrade(weeklyPathDat, 1008);
+                    float[][] iHarData = AppComtrade.ReadHarmonicComtrade(weeklyPathDat, AppConst.N10MIN_A_WEEK);
                     int flagIdx = MainWeeklyPqFlag.PqFlagIndexOfAn[IdvHarAi[i] + 1];
                     bool[] flagPointsToBlock;
-                    if (flagIdx < 0) flagPointsToBlock = new bool[1008];
+                    if (flagIdx < 0) flagPointsToBlock = new bool[AppConst.N10MIN_A_WEEK];
                     else
                     {
                         List<PqFlagPoint> pqAnFlagPoints = MainWeeklyPqFlag.PqAnFlagPoints[flagIdx];
                         // The weekly flag mask covers 1008 points over 7 days, matching the 1008
                         // weekly rows.
-                        flagPointsToBlock = PqFlag.FlagPointsToBoolArray(pqAnFlagPoints, 1008, 7);
+                        flagPointsToBlock = PqFlag.FlagPointsToBoolArray(pqAnFlagPoints, AppConst.N10MIN_A_WEEK, 7);
                     }
 
                     if (!File.Exists(pathPrev99Cfg))
