@@ -98,55 +98,55 @@ namespace SolmeTo.PowerQuality.Reporting.Html
         {
             TableHeaderCell[][] harmonicLimitsDaily = ReportConstants.HeaderCellsIEEE519Daily;
             harmonicLimitsDaily[0][0] = headerCell0;
-            string[][] strArray = new string[50][];
-            for (int index = 0; index < 50; ++index)
-                strArray[index] = new string[7];
-            for (int index = 1; index < 50; ++index)
-                strArray[index][0] = ReportConstants.h02_h50[index - 1];
-            strArray[0][0] = tableCell0;
+            string[][] table = new string[50][];
+            for (int row_i = 0; row_i < 50; ++row_i)
+                table[row_i] = new string[7];
+            for (int row_i = 1; row_i < 50; ++row_i)
+                table[row_i][0] = ReportConstants.h02_h50[row_i - 1];
+            table[0][0] = tableCell0;
             // Unless every input is given, only the labels are filled and the status is "N/A".
             if (harmonicLimits != null && harData != null && flags != null && data99 != null)
             {
                 string complianceStatus = "PASS";
-                float[] individualHarmonic1 = harmonicLimits.Ieee519P99Daily.IndividualHarmonic;
+                float[] individualHarmonic = harmonicLimits.Ieee519P99Daily.IndividualHarmonic;
                 float maxValue;
                 int maxIndex;
-                // index2 is the table row and index1 the data index one below it, so row 1 reads
+                // row_i is the table row and order_i the data index one below it, so row 1 reads
                 // element 0.
-                for (int index2 = 1, index1 = 0; index2 < 50; ++index2, ++index1)
+                for (int row_i = 1, order_i = 0; row_i < 50; ++row_i, ++order_i)
                 {
-                    strArray[index2][1] = (data99[index1] * 100f).ToString("F3");
-                    strArray[index2][2] = (individualHarmonic1[index1] * 100f).ToString("F3");
-                    strArray[index2][3] = AppMath.PercentWithinLimitWithFlag(harData[index1], individualHarmonic1[index1], flags, out maxValue, out maxIndex).ToString("F3");
+                    table[row_i][1] = (data99[order_i] * 100f).ToString("F3");
+                    table[row_i][2] = (individualHarmonic[order_i] * 100f).ToString("F3");
+                    table[row_i][3] = AppMath.PercentWithinLimitWithFlag(harData[order_i], individualHarmonic[order_i], flags, out maxValue, out maxIndex).ToString("F3");
                     // Only a value strictly above the limit fails, so one equal to the limit
                     // passes.
-                    if (data99[index1] > individualHarmonic1[index1])
+                    if (data99[order_i] > individualHarmonic[order_i])
                     {
-                        strArray[index2][4] = "FAIL";
+                        table[row_i][4] = "FAIL";
                         complianceStatus = "FAIL";
                     }
                     else
-                        strArray[index2][4] = "PASS";
-                    strArray[index2][5] = (maxValue * 100f).ToString("F3");
-                    strArray[index2][6] = AppMath.GetTimeFrom28800Daily(maxIndex);
+                        table[row_i][4] = "PASS";
+                    table[row_i][5] = (maxValue * 100f).ToString("F3");
+                    table[row_i][6] = AppMath.GetTimeFrom28800Daily(maxIndex);
                 }
                 // Row 0 is filled last, from element 49, the total distortion.
                 float distortion = harmonicLimits.Ieee519P99Daily.Distortion;
-                strArray[0][1] = (data99[49] * 100f).ToString("F3");
-                strArray[0][2] = (distortion * 100f).ToString("F3");
-                strArray[0][3] = AppMath.PercentWithinLimitWithFlag(harData[49], distortion, flags, out maxValue, out maxIndex).ToString("F3");
+                table[0][1] = (data99[49] * 100f).ToString("F3");
+                table[0][2] = (distortion * 100f).ToString("F3");
+                table[0][3] = AppMath.PercentWithinLimitWithFlag(harData[49], distortion, flags, out maxValue, out maxIndex).ToString("F3");
                 if (data99[49] > distortion)
                 {
-                    strArray[0][4] = "FAIL";
+                    table[0][4] = "FAIL";
                     complianceStatus = "FAIL";
                 }
                 else
-                    strArray[0][4] = "PASS";
-                strArray[0][5] = (maxValue * 100f).ToString("F3");
-                strArray[0][6] = AppMath.GetTimeFrom28800Daily(maxIndex);
-                return (headerCells: harmonicLimitsDaily, data: strArray, complianceStatus: complianceStatus);
+                    table[0][4] = "PASS";
+                table[0][5] = (maxValue * 100f).ToString("F3");
+                table[0][6] = AppMath.GetTimeFrom28800Daily(maxIndex);
+                return (headerCells: harmonicLimitsDaily, data: table, complianceStatus: complianceStatus);
             }
-            return (headerCells: harmonicLimitsDaily, data: strArray, complianceStatus: "N/A");
+            return (headerCells: harmonicLimitsDaily, data: table, complianceStatus: "N/A");
         }
 
         /// <summary>
@@ -162,49 +162,49 @@ namespace SolmeTo.PowerQuality.Reporting.Html
         {
             TableHeaderCell[][] harmonicLimitsDaily = ReportConstants.HeaderCellsIEEE2800_CD_Daily;
             harmonicLimitsDaily[0][0] = headerCell0;
-            string[][] strArray = new string[50][];
-            for (int index = 0; index < 50; ++index)
-                strArray[index] = new string[6];
-            for (int index = 1; index < 50; ++index)
-                strArray[index][0] = ReportConstants.h02_h50[index - 1];
-            strArray[0][0] = tableCell0;
+            string[][] table = new string[50][];
+            for (int row_i = 0; row_i < 50; ++row_i)
+                table[row_i] = new string[6];
+            for (int row_i = 1; row_i < 50; ++row_i)
+                table[row_i][0] = ReportConstants.h02_h50[row_i - 1];
+            table[0][0] = tableCell0;
             if (harmonicLimits != null && harData != null && flags != null && harmonicLimits.Standard != Limits.StandardType.NoStandard)
             {
                 string complianceStatus = "PASS";
                 float[] individualHarmonic = harmonicLimits.Standard == Limits.StandardType.IEEE2800 ? harmonicLimits.Ieee2800Limits.IndividualHarmonic : harmonicLimits.CustomerDefined.IndividualHarmonic;
                 float maxValue;
                 int maxIndex;
-                for (int index2 = 1, index1 = 0; index2 < 50; ++index2, ++index1)
+                for (int row_i = 1, order_i = 0; row_i < 50; ++row_i, ++order_i)
                 {
                     // The percent-within-limit call has to run before columns 1 and 5 are filled,
                     // because it is what sets maxValue and maxIndex for this order.
-                    strArray[index2][3] = AppMath.PercentWithinLimitWithFlag(harData[index1], individualHarmonic[index1], flags, out maxValue, out maxIndex).ToString("F3");
-                    strArray[index2][1] = (maxValue * 100f).ToString("F3");
-                    strArray[index2][2] = (individualHarmonic[index1] * 100f).ToString("F3");
-                    if (maxValue > individualHarmonic[index1])
+                    table[row_i][3] = AppMath.PercentWithinLimitWithFlag(harData[order_i], individualHarmonic[order_i], flags, out maxValue, out maxIndex).ToString("F3");
+                    table[row_i][1] = (maxValue * 100f).ToString("F3");
+                    table[row_i][2] = (individualHarmonic[order_i] * 100f).ToString("F3");
+                    if (maxValue > individualHarmonic[order_i])
                     {
-                        strArray[index2][4] = "FAIL";
+                        table[row_i][4] = "FAIL";
                         complianceStatus = "FAIL";
                     }
                     else
-                        strArray[index2][4] = "PASS";
-                    strArray[index2][5] = AppMath.GetTimeFrom28800Daily(maxIndex);
+                        table[row_i][4] = "PASS";
+                    table[row_i][5] = AppMath.GetTimeFrom28800Daily(maxIndex);
                 }
                 float distortion = harmonicLimits.Standard == Limits.StandardType.IEEE2800 ? harmonicLimits.Ieee2800Limits.Distortion : harmonicLimits.CustomerDefined.Distortion;
-                strArray[0][3] = AppMath.PercentWithinLimitWithFlag(harData[49], distortion, flags, out maxValue, out maxIndex).ToString("F3");
-                strArray[0][1] = (maxValue * 100f).ToString("F3");
-                strArray[0][2] = (distortion * 100f).ToString("F3");
+                table[0][3] = AppMath.PercentWithinLimitWithFlag(harData[49], distortion, flags, out maxValue, out maxIndex).ToString("F3");
+                table[0][1] = (maxValue * 100f).ToString("F3");
+                table[0][2] = (distortion * 100f).ToString("F3");
                 if (maxValue > distortion)
                 {
-                    strArray[0][4] = "FAIL";
+                    table[0][4] = "FAIL";
                     complianceStatus = "FAIL";
                 }
                 else
-                    strArray[0][4] = "PASS";
-                strArray[0][5] = AppMath.GetTimeFrom28800Daily(maxIndex);
-                return (headerCells: harmonicLimitsDaily, data: strArray, complianceStatus: complianceStatus);
+                    table[0][4] = "PASS";
+                table[0][5] = AppMath.GetTimeFrom28800Daily(maxIndex);
+                return (headerCells: harmonicLimitsDaily, data: table, complianceStatus: complianceStatus);
             }
-            return (headerCells: harmonicLimitsDaily, data: strArray, complianceStatus: "N/A");
+            return (headerCells: harmonicLimitsDaily, data: table, complianceStatus: "N/A");
         }
 
         public static (TableHeaderCell[][] headerCells, string[][] data, string[] complianceStatus, string[] complianceStatusesByDay) ProcessHarDataRepCHW(
@@ -225,20 +225,20 @@ namespace SolmeTo.PowerQuality.Reporting.Html
             // when the day's report is missing or lacks the channel. repDataSetCHD must hold at
             // least 7 entries.
             int[] sectionIndex = new int[7];
-            for (int index1 = 0; index1 < 7; ++index1)
+            for (int day_i = 0; day_i < 7; ++day_i)
             {
-                if (repDataSetCHD[index1] == null)
+                if (repDataSetCHD[day_i] == null)
                 {
-                    sectionIndex[index1] = -1;
+                    sectionIndex[day_i] = -1;
                 }
                 else
                 {
-                    sectionIndex[index1] = -1;
-                    for (int index2 = 0; index2 < repDataSetCHD[index1].Channels.Count; ++index2)
+                    sectionIndex[day_i] = -1;
+                    for (int channel_i = 0; channel_i < repDataSetCHD[day_i].Channels.Count; ++channel_i)
                     {
-                        if (repDataSetCHD[index1].Channels[index2].ID.Equals(chID))
+                        if (repDataSetCHD[day_i].Channels[channel_i].ID.Equals(chID))
                         {
-                            sectionIndex[index1] = index2;
+                            sectionIndex[day_i] = channel_i;
                             break;
                         }
                     }
@@ -311,12 +311,12 @@ namespace SolmeTo.PowerQuality.Reporting.Html
         {
             TableHeaderCell[][] harmonicLimitsWeekly = ReportConstants.HeaderCellsIEEE2800_CD_Weekly;
             harmonicLimitsWeekly[0][0] = headerCell0;
-            string[][] strArray = new string[50][];
-            for (int index = 0; index < 50; ++index)
-                strArray[index] = new string[10];
-            for (int index = 1; index < 50; ++index)
-                strArray[index][0] = ReportConstants.h02_h50[index - 1];
-            strArray[0][0] = tableCell0;
+            string[][] table = new string[50][];
+            for (int row_i = 0; row_i < 50; ++row_i)
+                table[row_i] = new string[10];
+            for (int row_i = 1; row_i < 50; ++row_i)
+                table[row_i][0] = ReportConstants.h02_h50[row_i - 1];
+            table[0][0] = tableCell0;
             if (harmonicLimits != null && harData != null && flags != null && harmonicLimits.Standard != Limits.StandardType.NoStandard)
             {
                 // Slot 0 judges the weekly data and slot 1 the worst daily results.
@@ -328,87 +328,87 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                 // Slot 0 is left null. Slot 1 marks a failed weekly total, 2 a failed weekly
                 // order, 3 a failed worst-day total and 4 a failed worst-day order.
                 string[] complianceStatusesByDay = new string[5];
-                for (int index = 1; index < complianceStatusesByDay.Length; ++index)
-                    complianceStatusesByDay[index] = "PASS";
+                for (int slot_i = 1; slot_i < complianceStatusesByDay.Length; ++slot_i)
+                    complianceStatusesByDay[slot_i] = "PASS";
                 // IEEE 2800 uses Ieee2800Limits, and every other standard that reaches here uses
                 // CustomerDefined.
                 float[] individualHarmonic = harmonicLimits.Standard == Limits.StandardType.IEEE2800 ? harmonicLimits.Ieee2800Limits.IndividualHarmonic : harmonicLimits.CustomerDefined.IndividualHarmonic;
                 float maxValue;
                 int maxIndex;
-                for (int index2 = 1, index1 = 0; index2 < 50; ++index2, ++index1)
+                for (int row_i = 1, order_i = 0; row_i < 50; ++row_i, ++order_i)
                 {
                     // As in the daily table, this call sets maxValue and maxIndex, which columns
                     // 1, 4 and 5 then read.
-                    strArray[index2][3] = AppMath.PercentWithinLimitWithFlag(harData[index1], individualHarmonic[index1], flags, out maxValue, out maxIndex).ToString("F3");
-                    strArray[index2][1] = (maxValue * 100f).ToString("F3");
-                    strArray[index2][2] = (individualHarmonic[index1] * 100f).ToString("F3");
-                    if (maxValue > individualHarmonic[index1])
+                    table[row_i][3] = AppMath.PercentWithinLimitWithFlag(harData[order_i], individualHarmonic[order_i], flags, out maxValue, out maxIndex).ToString("F3");
+                    table[row_i][1] = (maxValue * 100f).ToString("F3");
+                    table[row_i][2] = (individualHarmonic[order_i] * 100f).ToString("F3");
+                    if (maxValue > individualHarmonic[order_i])
                     {
-                        strArray[index2][4] = "FAIL";
+                        table[row_i][4] = "FAIL";
                         complianceStatus[0] = "FAIL";
                         complianceStatusesByDay[2] = "FAIL";
                     }
                     else
-                        strArray[index2][4] = "PASS";
-                    strArray[index2][5] = AppMath.GetTimeFrom1008Weekly(maxIndex, tStart).ToString("MM/dd/yyyy HH:mm");
+                        table[row_i][4] = "PASS";
+                    table[row_i][5] = AppMath.GetTimeFrom1008Weekly(maxIndex, tStart).ToString("MM/dd/yyyy HH:mm");
                 }
                 float distortion = harmonicLimits.Standard == Limits.StandardType.IEEE2800 ? harmonicLimits.Ieee2800Limits.Distortion : harmonicLimits.CustomerDefined.Distortion;
-                strArray[0][3] = AppMath.PercentWithinLimitWithFlag(harData[49], distortion, flags, out maxValue, out maxIndex).ToString("F3");
-                strArray[0][1] = (maxValue * 100f).ToString("F3");
-                strArray[0][2] = (distortion * 100f).ToString("F3");
+                table[0][3] = AppMath.PercentWithinLimitWithFlag(harData[49], distortion, flags, out maxValue, out maxIndex).ToString("F3");
+                table[0][1] = (maxValue * 100f).ToString("F3");
+                table[0][2] = (distortion * 100f).ToString("F3");
                 if (maxValue > distortion)
                 {
-                    strArray[0][4] = "FAIL";
+                    table[0][4] = "FAIL";
                     complianceStatus[0] = "FAIL";
                     complianceStatusesByDay[1] = "FAIL";
                 }
                 else
-                    strArray[0][4] = "PASS";
-                strArray[0][5] = AppMath.GetTimeFrom1008Weekly(maxIndex, tStart).ToString("MM/dd/yyyy HH:mm");
+                    table[0][4] = "PASS";
+                table[0][5] = AppMath.GetTimeFrom1008Weekly(maxIndex, tStart).ToString("MM/dd/yyyy HH:mm");
                 (string[] p01Avg, string[] p02_95, string[] p04Max, string[] p03TimeStamp, int[] daySectionIndex) = HarReport.ProcessRepDataSetDailyIEEE2800OrCD(repDataSetCHD, sectionIndex);
-                string[] strArray1 = new string[7];
-                string[] strArray2 = new string[7];
-                for (int index2 = 0; index2 < 7; ++index2)
+                string[] dayLinks = new string[7];
+                string[] dayDates = new string[7];
+                for (int day_i = 0; day_i < 7; ++day_i)
                 {
                     // Day 0 is tStart, the date passed in as tLastSunday, and days 1 to 6 follow
                     // it.
-                    DateTime dateTime = tStart.AddDays((double)index2);
-                    strArray2[index2] = dateTime.ToString("MM/dd/yyyy");
+                    DateTime dayDate = tStart.AddDays((double)day_i);
+                    dayDates[day_i] = dayDate.ToString("MM/dd/yyyy");
                     // Links to the daily page named yyyyMMdd, "R", the recorder id string and
                     // "DailyHarCompliance.html". The "../Daily/" prefix only resolves if the
                     // weekly page sits one folder below the parent of "Daily".
-                    strArray1[index2] = "../Daily/" + dateTime.ToString("yyyyMMdd") + "R" + Share.RecIdStr + "DailyHarCompliance.html";
+                    dayLinks[day_i] = "../Daily/" + dayDate.ToString("yyyyMMdd") + "R" + Share.RecIdStr + "DailyHarCompliance.html";
                 }
-                for (int index2 = 0; index2 < 50; ++index2)
+                for (int row_i = 0; row_i < 50; ++row_i)
                 {
                     // This is the day number (0 to 6) whose page gave the worst value for this
                     // row, not a section index. At -1 no day gave a parsable row, and columns 6 to
                     // 9 stay empty.
-                    int index3 = daySectionIndex[index2];
-                    if (index3 >= 0)
+                    int worstDay_i = daySectionIndex[row_i];
+                    if (worstDay_i >= 0)
                     {
-                        strArray[index2][6] = p01Avg[index2];
-                        strArray[index2][7] = p02_95[index2];
-                        strArray[index2][8] = p04Max[index2];
+                        table[row_i][6] = p01Avg[row_i];
+                        table[row_i][7] = p02_95[row_i];
+                        table[row_i][8] = p04Max[row_i];
                         // Any daily status whose first letter is not 'P' counts as a fail.
-                        if (p04Max[index2][0] != 'P')
+                        if (p04Max[row_i][0] != 'P')
                         {
                             complianceStatus[1] = "FAIL";
-                            if (index2 == 0)
+                            if (row_i == 0)
                                 complianceStatusesByDay[3] = "FAIL";
                             else
                                 complianceStatusesByDay[4] = "FAIL";
                         }
                         // The cell joins the day's date, a space, its time of maximum, the marker
                         // "¶a" and the relative path of that day's page.
-                        strArray[index2][9] = strArray2[index3] + " " + p03TimeStamp[index2] + "¶a" + strArray1[index3];
+                        table[row_i][9] = dayDates[worstDay_i] + " " + p03TimeStamp[row_i] + "¶a" + dayLinks[worstDay_i];
                     }
                 }
-                return (headerCells: harmonicLimitsWeekly, data: strArray, complianceStatus: complianceStatus, complianceStatusesByDay: complianceStatusesByDay);
+                return (headerCells: harmonicLimitsWeekly, data: table, complianceStatus: complianceStatus, complianceStatusesByDay: complianceStatusesByDay);
             }
             // Missing input gives labels only and null status arrays, where the daily tables give
             // "N/A".
-            return (headerCells: harmonicLimitsWeekly, data: strArray, complianceStatus: null, complianceStatusesByDay: null);
+            return (headerCells: harmonicLimitsWeekly, data: table, complianceStatus: null, complianceStatusesByDay: null);
         }
 
         /// <summary>
@@ -421,44 +421,44 @@ namespace SolmeTo.PowerQuality.Reporting.Html
           HarReportData[] repDataSetCHD,
           int[] sectionIndex)
         {
-            float[] numArray = new float[50];
-            string[] strArray1 = new string[50];
-            string[] strArray2 = new string[50];
-            string[] strArray3 = new string[50];
-            string[] strArray4 = new string[50];
-            int[] numArray1 = new int[50];
-            for (int index = 0; index < 50; ++index)
+            float[] maxValues = new float[50];
+            string[] dailyMax = new string[50];
+            string[] limit = new string[50];
+            string[] status = new string[50];
+            string[] maxTimeStamp = new string[50];
+            int[] maxDay = new int[50];
+            for (int row_i = 0; row_i < 50; ++row_i)
             {
                 // Starting at float.MinValue lets any parsed value win, including a negative one.
-                numArray[index] = float.MinValue;
-                numArray1[index] = -1;
+                maxValues[row_i] = float.MinValue;
+                maxDay[row_i] = -1;
             }
-            for (int index1 = 0; index1 < 7; ++index1)
+            for (int day_i = 0; day_i < 7; ++day_i)
             {
-                if (sectionIndex[index1] >= 0)
+                if (sectionIndex[day_i] >= 0)
                 {
-                    int index2 = sectionIndex[index1];
-                    if (repDataSetCHD[index1].Channels[index2].Rows == null || repDataSetCHD[index1].Channels[index2].Rows.Count != 50)
+                    int channel_i = sectionIndex[day_i];
+                    if (repDataSetCHD[day_i].Channels[channel_i].Rows == null || repDataSetCHD[day_i].Channels[channel_i].Rows.Count != 50)
                         continue;
-                    for (int index3 = 0; index3 < 50; ++index3)
+                    for (int row_i = 0; row_i < 50; ++row_i)
                     {
-                        string[] row = repDataSetCHD[index1].Channels[index2].Rows[index3];
+                        string[] row = repDataSetCHD[day_i].Channels[channel_i].Rows[row_i];
                         // float.TryParse reads with the current culture, as ToString("F3") writes,
                         // so pages must be read under the same number format they were written
                         // with.
-                        if (row != null && row.Length == 6 && float.TryParse(row[1], out float result) && result >= numArray[index3])
+                        if (row != null && row.Length == 6 && float.TryParse(row[1], out float max) && max >= maxValues[row_i])
                         {
-                            numArray[index3] = result;
-                            numArray1[index3] = index1;
-                            strArray1[index3] = row[1];
-                            strArray2[index3] = row[2];
-                            strArray3[index3] = row[4];
-                            strArray4[index3] = row[5];
+                            maxValues[row_i] = max;
+                            maxDay[row_i] = day_i;
+                            dailyMax[row_i] = row[1];
+                            limit[row_i] = row[2];
+                            status[row_i] = row[4];
+                            maxTimeStamp[row_i] = row[5];
                         }
                     }
                 }
             }
-            return (strArray1, strArray2, strArray3, strArray4, numArray1);
+            return (dailyMax, limit, status, maxTimeStamp, maxDay);
         }
 
         /// <summary>
@@ -470,53 +470,53 @@ namespace SolmeTo.PowerQuality.Reporting.Html
           HarReportData[] repDataSetCHD,
           int[] sectionIndex)
         {
-            float[] numArray1 = new float[50];
-            string[] strArray1 = new string[50];
-            int[] numArray2 = new int[50];
-            string[] strArray2 = new string[50];
-            string[] strArray3 = new string[50];
-            float[] numArray3 = new float[50];
-            string[] strArray4 = new string[50];
-            int[] numArray4 = new int[50];
-            string[] strArray5 = new string[50];
-            for (int index = 0; index < 50; ++index)
+            float[] maxP99Values = new float[50];
+            string[] p99Value = new string[50];
+            int[] p99Day = new int[50];
+            string[] limit = new string[50];
+            string[] status = new string[50];
+            float[] maxValues = new float[50];
+            string[] dailyMax = new string[50];
+            int[] maxDay = new int[50];
+            string[] maxTimeStamp = new string[50];
+            for (int row_i = 0; row_i < 50; ++row_i)
             {
-                numArray1[index] = float.MinValue;
-                numArray2[index] = -1;
-                numArray3[index] = float.MinValue;
-                numArray4[index] = -1;
+                maxP99Values[row_i] = float.MinValue;
+                p99Day[row_i] = -1;
+                maxValues[row_i] = float.MinValue;
+                maxDay[row_i] = -1;
             }
-            for (int index1 = 0; index1 < 7; ++index1)
+            for (int day_i = 0; day_i < 7; ++day_i)
             {
-                if (sectionIndex[index1] >= 0)
+                if (sectionIndex[day_i] >= 0)
                 {
-                    int index2 = sectionIndex[index1];
-                    if (repDataSetCHD[index1].Channels[index2].Rows == null || repDataSetCHD[index1].Channels[index2].Rows.Count != 50)
+                    int channel_i = sectionIndex[day_i];
+                    if (repDataSetCHD[day_i].Channels[channel_i].Rows == null || repDataSetCHD[day_i].Channels[channel_i].Rows.Count != 50)
                         continue;
-                    for (int index3 = 0; index3 < 50; ++index3)
+                    for (int row_i = 0; row_i < 50; ++row_i)
                     {
-                        string[] row = repDataSetCHD[index1].Channels[index2].Rows[index3];
-                        if (row == null || row.Length != 7 || !float.TryParse(row[1], out float result1))
+                        string[] row = repDataSetCHD[day_i].Channels[channel_i].Rows[row_i];
+                        if (row == null || row.Length != 7 || !float.TryParse(row[1], out float p99))
                             continue;
-                        if (result1 >= numArray1[index3])
+                        if (p99 >= maxP99Values[row_i])
                         {
-                            numArray1[index3] = result1;
-                            strArray1[index3] = row[1];
-                            numArray2[index3] = index1;
-                            strArray2[index3] = row[2];
-                            strArray3[index3] = row[4];
+                            maxP99Values[row_i] = p99;
+                            p99Value[row_i] = row[1];
+                            p99Day[row_i] = day_i;
+                            limit[row_i] = row[2];
+                            status[row_i] = row[4];
                         }
-                        if (float.TryParse(row[5], out float result2) && result2 >= numArray3[index3])
+                        if (float.TryParse(row[5], out float max) && max >= maxValues[row_i])
                         {
-                            numArray3[index3] = result2;
-                            strArray4[index3] = row[5];
-                            numArray4[index3] = index1;
-                            strArray5[index3] = row[6];
+                            maxValues[row_i] = max;
+                            dailyMax[row_i] = row[5];
+                            maxDay[row_i] = day_i;
+                            maxTimeStamp[row_i] = row[6];
                         }
                     }
                 }
             }
-            return (strArray1, numArray2, strArray2, strArray3, strArray4, numArray4, strArray5);
+            return (p99Value, p99Day, limit, status, dailyMax, maxDay, maxTimeStamp);
         }
 
         /// <summary>
@@ -535,12 +535,12 @@ namespace SolmeTo.PowerQuality.Reporting.Html
         {
             TableHeaderCell[][] harmonicLimitsWeeklyThd = ReportConstants.HeaderCellsIEEE519THDWeekly;
             harmonicLimitsWeeklyThd[0][0] = ReportConstants.VoltageR3;
-            string[][] strArray = new string[50][];
-            for (int index = 0; index < 50; ++index)
-                strArray[index] = new string[13];
-            strArray[0][0] = "THD";
-            for (int index = 1; index < 50; ++index)
-                strArray[index][0] = ReportConstants.h02_h50[index - 1];
+            string[][] table = new string[50][];
+            for (int row_i = 0; row_i < 50; ++row_i)
+                table[row_i] = new string[13];
+            table[0][0] = "THD";
+            for (int row_i = 1; row_i < 50; ++row_i)
+                table[row_i][0] = ReportConstants.h02_h50[row_i - 1];
             if (harmonicLimits != null && harData != null && flags != null && data95 != null)
             {
                 string[] complianceStatus = new string[2]
@@ -549,83 +549,83 @@ namespace SolmeTo.PowerQuality.Reporting.Html
           "PASS"
                 };
                 string[] complianceStatusesByDay = new string[5];
-                for (int index = 1; index < complianceStatusesByDay.Length; ++index)
-                    complianceStatusesByDay[index] = "PASS";
+                for (int slot_i = 1; slot_i < complianceStatusesByDay.Length; ++slot_i)
+                    complianceStatusesByDay[slot_i] = "PASS";
                 float[] individualHarmonic = harmonicLimits.Ieee519P95Weekly.IndividualHarmonic;
                 float maxValue;
                 int maxIndex;
-                for (int index2 = 1, index1 = 0; index2 < 50; ++index2, ++index1)
+                for (int row_i = 1, order_i = 0; row_i < 50; ++row_i, ++order_i)
                 {
-                    strArray[index2][1] = (data95[index1] * 100f).ToString("F3");
-                    strArray[index2][2] = (individualHarmonic[index1] * 100f).ToString("F3");
-                    strArray[index2][3] = AppMath.PercentWithinLimitWithFlag(harData[index1], individualHarmonic[index1], flags, out maxValue, out maxIndex).ToString("F3");
-                    if (data95[index1] > individualHarmonic[index1])
+                    table[row_i][1] = (data95[order_i] * 100f).ToString("F3");
+                    table[row_i][2] = (individualHarmonic[order_i] * 100f).ToString("F3");
+                    table[row_i][3] = AppMath.PercentWithinLimitWithFlag(harData[order_i], individualHarmonic[order_i], flags, out maxValue, out maxIndex).ToString("F3");
+                    if (data95[order_i] > individualHarmonic[order_i])
                     {
-                        strArray[index2][4] = "FAIL";
+                        table[row_i][4] = "FAIL";
                         complianceStatus[0] = "FAIL";
                         complianceStatusesByDay[2] = "FAIL";
                     }
                     else
-                        strArray[index2][4] = "PASS";
-                    strArray[index2][5] = (maxValue * 100f).ToString("F3");
-                    strArray[index2][6] = AppMath.GetTimeFrom1008Weekly(maxIndex, tStart).ToString("MM/dd/yyyy HH:mm");
+                        table[row_i][4] = "PASS";
+                    table[row_i][5] = (maxValue * 100f).ToString("F3");
+                    table[row_i][6] = AppMath.GetTimeFrom1008Weekly(maxIndex, tStart).ToString("MM/dd/yyyy HH:mm");
                 }
                 float distortion = harmonicLimits.Ieee519P95Weekly.Distortion;
-                strArray[0][1] = (data95[49] * 100f).ToString("F3");
-                strArray[0][2] = (distortion * 100f).ToString("F3");
-                strArray[0][3] = AppMath.PercentWithinLimitWithFlag(harData[49], distortion, flags, out maxValue, out maxIndex).ToString("F3");
+                table[0][1] = (data95[49] * 100f).ToString("F3");
+                table[0][2] = (distortion * 100f).ToString("F3");
+                table[0][3] = AppMath.PercentWithinLimitWithFlag(harData[49], distortion, flags, out maxValue, out maxIndex).ToString("F3");
                 if (data95[49] > distortion)
                 {
-                    strArray[0][4] = "FAIL";
+                    table[0][4] = "FAIL";
                     complianceStatus[0] = "FAIL";
                     complianceStatusesByDay[1] = "FAIL";
                 }
                 else
-                    strArray[0][4] = "PASS";
-                strArray[0][5] = (maxValue * 100f).ToString("F3");
-                strArray[0][6] = AppMath.GetTimeFrom1008Weekly(maxIndex, tStart).ToString("MM/dd/yyyy HH:mm");
+                    table[0][4] = "PASS";
+                table[0][5] = (maxValue * 100f).ToString("F3");
+                table[0][6] = AppMath.GetTimeFrom1008Weekly(maxIndex, tStart).ToString("MM/dd/yyyy HH:mm");
                 (string[] p99Value, int[] p99Day, string[] limit, string[] status, string[] dailyMax, int[] maxDay, string[] maxTimeStamp) = HarReport.ProcessRepDataSetIEEE519Daily(repDataSetCHD, sectionIndex);
-                string[] strArray2 = new string[7];
-                string[] strArray3 = new string[7];
-                for (int index2 = 0; index2 < 7; ++index2)
+                string[] dayLinks = new string[7];
+                string[] dayDates = new string[7];
+                for (int day_i = 0; day_i < 7; ++day_i)
                 {
-                    DateTime dateTime = tStart.AddDays((double)index2);
-                    strArray3[index2] = dateTime.ToString("MM/dd/yyyy");
-                    strArray2[index2] = "../Daily/" + dateTime.ToString("yyyyMMdd") + "R" + Share.RecIdStr + "DailyHarCompliance.html";
+                    DateTime dayDate = tStart.AddDays((double)day_i);
+                    dayDates[day_i] = dayDate.ToString("MM/dd/yyyy");
+                    dayLinks[day_i] = "../Daily/" + dayDate.ToString("yyyyMMdd") + "R" + Share.RecIdStr + "DailyHarCompliance.html";
                 }
-                for (int index2 = 0; index2 < 50; ++index2)
+                for (int row_i = 0; row_i < 50; ++row_i)
                 {
-                    int index3 = p99Day[index2];
-                    if (index3 >= 0)
+                    int p99Day_i = p99Day[row_i];
+                    if (p99Day_i >= 0)
                     {
-                        strArray[index2][7] = p99Value[index2];
-                        strArray[index2][8] = limit[index2];
-                        strArray[index2][9] = status[index2];
-                        if (status[index2][0] != 'P')
+                        table[row_i][7] = p99Value[row_i];
+                        table[row_i][8] = limit[row_i];
+                        table[row_i][9] = status[row_i];
+                        if (status[row_i][0] != 'P')
                         {
                             complianceStatus[1] = "FAIL";
-                            if (index2 == 0)
+                            if (row_i == 0)
                                 complianceStatusesByDay[3] = "FAIL";
                             else
                                 complianceStatusesByDay[4] = "FAIL";
                         }
-                        strArray[index2][10] = strArray3[index3] + "¶a" + strArray2[index3];
-                        int index4 = maxDay[index2];
+                        table[row_i][10] = dayDates[p99Day_i] + "¶a" + dayLinks[p99Day_i];
+                        int maxDay_i = maxDay[row_i];
                         // The maximum columns are only filled when a P99 day was found for the
                         // row.
-                        if (index4 >= 0)
+                        if (maxDay_i >= 0)
                         {
-                            strArray[index2][11] = dailyMax[index2];
-                            strArray[index2][12] = strArray3[index4] + " " + maxTimeStamp[index2] + "¶a" + strArray2[index4];
+                            table[row_i][11] = dailyMax[row_i];
+                            table[row_i][12] = dayDates[maxDay_i] + " " + maxTimeStamp[row_i] + "¶a" + dayLinks[maxDay_i];
                         }
                     }
                 }
-                return (headerCells: harmonicLimitsWeeklyThd, data: strArray, complianceStatus: complianceStatus, complianceStatusesByDay: complianceStatusesByDay);
+                return (headerCells: harmonicLimitsWeeklyThd, data: table, complianceStatus: complianceStatus, complianceStatusesByDay: complianceStatusesByDay);
             }
             // With no data, the header and row-0 labels are replaced by empty placeholders.
             harmonicLimitsWeeklyThd[0][0] = ReportConstants.EmptyR3;
-            strArray[0][0] = "-";
-            return (headerCells: harmonicLimitsWeeklyThd, data: strArray, complianceStatus: null, complianceStatusesByDay: null);
+            table[0][0] = "-";
+            return (headerCells: harmonicLimitsWeeklyThd, data: table, complianceStatus: null, complianceStatusesByDay: null);
         }
 
         /// <summary>
@@ -645,12 +645,12 @@ namespace SolmeTo.PowerQuality.Reporting.Html
         {
             TableHeaderCell[][] harmonicLimitsWeeklyTdd = ReportConstants.HeaderCellsIEEE519TDDWeekly;
             harmonicLimitsWeeklyTdd[0][0] = ReportConstants.CurrentR3;
-            string[][] strArray = new string[50][];
-            for (int index = 0; index < 50; ++index)
-                strArray[index] = new string[17];
-            strArray[0][0] = "TDD";
-            for (int index = 1; index < 50; ++index)
-                strArray[index][0] = ReportConstants.h02_h50[index - 1];
+            string[][] table = new string[50][];
+            for (int row_i = 0; row_i < 50; ++row_i)
+                table[row_i] = new string[17];
+            table[0][0] = "TDD";
+            for (int row_i = 1; row_i < 50; ++row_i)
+                table[row_i][0] = ReportConstants.h02_h50[row_i - 1];
             string[] complianceStatus = new string[2]
             {
         "PASS",
@@ -659,105 +659,105 @@ namespace SolmeTo.PowerQuality.Reporting.Html
             // Slot 0 is left null. Slots 1 and 2 hold the P95 total and orders, 3 and 4 the P99
             // total and orders, 5 and 6 the worst-day total and orders.
             string[] complianceStatusesByDay = new string[7];
-            for (int index = 1; index < complianceStatusesByDay.Length; ++index)
-                complianceStatusesByDay[index] = "PASS";
-            float[] individualHarmonic1 = harmonicLimits.Ieee519P95Weekly.IndividualHarmonic;
-            for (int index2 = 1, index1 = 0; index2 < 50; ++index2, ++index1)
+            for (int slot_i = 1; slot_i < complianceStatusesByDay.Length; ++slot_i)
+                complianceStatusesByDay[slot_i] = "PASS";
+            float[] individualHarmonic95 = harmonicLimits.Ieee519P95Weekly.IndividualHarmonic;
+            for (int row_i = 1, order_i = 0; row_i < 50; ++row_i, ++order_i)
             {
-                strArray[index2][1] = (data95[index1] * 100f).ToString("F3");
-                strArray[index2][2] = (individualHarmonic1[index1] * 100f).ToString("F3");
+                table[row_i][1] = (data95[order_i] * 100f).ToString("F3");
+                table[row_i][2] = (individualHarmonic95[order_i] * 100f).ToString("F3");
                 // The P95 block keeps no maximum; the maximum and its time come from the P99
                 // block.
-                strArray[index2][3] = AppMath.PercentWithinLimitWithFlag(harData[index1], individualHarmonic1[index1], flags).ToString("F3");
-                if (data95[index1] > individualHarmonic1[index1])
+                table[row_i][3] = AppMath.PercentWithinLimitWithFlag(harData[order_i], individualHarmonic95[order_i], flags).ToString("F3");
+                if (data95[order_i] > individualHarmonic95[order_i])
                 {
-                    strArray[index2][4] = "FAIL";
+                    table[row_i][4] = "FAIL";
                     complianceStatus[0] = "FAIL";
                     complianceStatusesByDay[2] = "FAIL";
                 }
                 else
-                    strArray[index2][4] = "PASS";
+                    table[row_i][4] = "PASS";
             }
-            float distortion1 = harmonicLimits.Ieee519P95Weekly.Distortion;
-            strArray[0][1] = (data95[49] * 100f).ToString("F3");
-            strArray[0][2] = (distortion1 * 100f).ToString("F3");
-            strArray[0][3] = AppMath.PercentWithinLimitWithFlag(harData[49], distortion1, flags).ToString("F3");
-            if (data95[49] > distortion1)
+            float distortion95 = harmonicLimits.Ieee519P95Weekly.Distortion;
+            table[0][1] = (data95[49] * 100f).ToString("F3");
+            table[0][2] = (distortion95 * 100f).ToString("F3");
+            table[0][3] = AppMath.PercentWithinLimitWithFlag(harData[49], distortion95, flags).ToString("F3");
+            if (data95[49] > distortion95)
             {
-                strArray[0][4] = "FAIL";
+                table[0][4] = "FAIL";
                 complianceStatus[0] = "FAIL";
                 complianceStatusesByDay[1] = "FAIL";
             }
             else
-                strArray[0][4] = "PASS";
-            float[] individualHarmonic3 = harmonicLimits.Ieee519P99Weekly.IndividualHarmonic;
+                table[0][4] = "PASS";
+            float[] individualHarmonic99 = harmonicLimits.Ieee519P99Weekly.IndividualHarmonic;
             float maxValue;
             int maxIndex;
-            for (int index2 = 1, index3 = 0; index2 < 50; ++index2, ++index3)
+            for (int row_i = 1, order_i = 0; row_i < 50; ++row_i, ++order_i)
             {
-                strArray[index2][5] = (data99[index3] * 100f).ToString("F3");
-                strArray[index2][6] = (individualHarmonic3[index3] * 100f).ToString("F3");
-                strArray[index2][7] = AppMath.PercentWithinLimitWithFlag(harData[index3], individualHarmonic3[index3], flags, out maxValue, out maxIndex).ToString("F3");
-                if (data99[index3] > individualHarmonic3[index3])
+                table[row_i][5] = (data99[order_i] * 100f).ToString("F3");
+                table[row_i][6] = (individualHarmonic99[order_i] * 100f).ToString("F3");
+                table[row_i][7] = AppMath.PercentWithinLimitWithFlag(harData[order_i], individualHarmonic99[order_i], flags, out maxValue, out maxIndex).ToString("F3");
+                if (data99[order_i] > individualHarmonic99[order_i])
                 {
-                    strArray[index2][8] = "FAIL";
+                    table[row_i][8] = "FAIL";
                     complianceStatus[0] = "FAIL";
                     complianceStatusesByDay[4] = "FAIL";
                 }
                 else
-                    strArray[index2][8] = "PASS";
-                strArray[index2][9] = (maxValue * 100f).ToString("F3");
-                strArray[index2][10] = AppMath.GetTimeFrom1008Weekly(maxIndex, tStart).ToString("MM/dd/yyyy HH:mm");
+                    table[row_i][8] = "PASS";
+                table[row_i][9] = (maxValue * 100f).ToString("F3");
+                table[row_i][10] = AppMath.GetTimeFrom1008Weekly(maxIndex, tStart).ToString("MM/dd/yyyy HH:mm");
             }
-            float distortion2 = harmonicLimits.Ieee519P99Weekly.Distortion;
-            strArray[0][5] = (data99[49] * 100f).ToString("F3");
-            strArray[0][6] = (distortion2 * 100f).ToString("F3");
-            strArray[0][7] = AppMath.PercentWithinLimitWithFlag(harData[49], distortion2, flags, out maxValue, out maxIndex).ToString("F3");
-            if (data99[49] > distortion2)
+            float distortion99 = harmonicLimits.Ieee519P99Weekly.Distortion;
+            table[0][5] = (data99[49] * 100f).ToString("F3");
+            table[0][6] = (distortion99 * 100f).ToString("F3");
+            table[0][7] = AppMath.PercentWithinLimitWithFlag(harData[49], distortion99, flags, out maxValue, out maxIndex).ToString("F3");
+            if (data99[49] > distortion99)
             {
-                strArray[0][8] = "FAIL";
+                table[0][8] = "FAIL";
                 complianceStatus[0] = "FAIL";
                 complianceStatusesByDay[3] = "FAIL";
             }
             else
-                strArray[0][8] = "PASS";
-            strArray[0][9] = (maxValue * 100f).ToString("F3");
-            strArray[0][10] = AppMath.GetTimeFrom1008Weekly(maxIndex, tStart).ToString("MM/dd/yyyy HH:mm");
+                table[0][8] = "PASS";
+            table[0][9] = (maxValue * 100f).ToString("F3");
+            table[0][10] = AppMath.GetTimeFrom1008Weekly(maxIndex, tStart).ToString("MM/dd/yyyy HH:mm");
             (string[] p99Value, int[] p99Day, string[] limit, string[] status, string[] dailyMax, int[] maxDay, string[] maxTimeStamp) = HarReport.ProcessRepDataSetIEEE519Daily(repDataSetCHD, sectionIndex);
-            string[] strArray1 = new string[7];
-            string[] strArray2 = new string[7];
-            for (int index4 = 0; index4 < 7; ++index4)
+            string[] dayLinks = new string[7];
+            string[] dayDates = new string[7];
+            for (int day_i = 0; day_i < 7; ++day_i)
             {
-                DateTime dateTime = tStart.AddDays((double)index4);
-                strArray2[index4] = dateTime.ToString("MM/dd/yyyy");
-                strArray1[index4] = "../Daily/" + dateTime.ToString("yyyyMMdd") + "R" + Share.RecIdStr + "DailyHarCompliance.html";
+                DateTime dayDate = tStart.AddDays((double)day_i);
+                dayDates[day_i] = dayDate.ToString("MM/dd/yyyy");
+                dayLinks[day_i] = "../Daily/" + dayDate.ToString("yyyyMMdd") + "R" + Share.RecIdStr + "DailyHarCompliance.html";
             }
-            for (int index4 = 0; index4 < 50; ++index4)
+            for (int row_i = 0; row_i < 50; ++row_i)
             {
-                int index5 = p99Day[index4];
-                if (index5 >= 0)
+                int p99Day_i = p99Day[row_i];
+                if (p99Day_i >= 0)
                 {
-                    strArray[index4][11] = p99Value[index4];
-                    strArray[index4][12] = limit[index4];
-                    strArray[index4][13] = status[index4];
-                    if (status[index4][0] != 'P')
+                    table[row_i][11] = p99Value[row_i];
+                    table[row_i][12] = limit[row_i];
+                    table[row_i][13] = status[row_i];
+                    if (status[row_i][0] != 'P')
                     {
                         complianceStatus[1] = "FAIL";
-                        if (index4 == 0)
+                        if (row_i == 0)
                             complianceStatusesByDay[5] = "FAIL";
                         else
                             complianceStatusesByDay[6] = "FAIL";
                     }
-                    strArray[index4][14] = strArray2[index5] + "¶a" + strArray1[index5];
-                    int index6 = maxDay[index4];
-                    if (index6 >= 0)
+                    table[row_i][14] = dayDates[p99Day_i] + "¶a" + dayLinks[p99Day_i];
+                    int maxDay_i = maxDay[row_i];
+                    if (maxDay_i >= 0)
                     {
-                        strArray[index4][15] = dailyMax[index4];
-                        strArray[index4][16] = strArray2[index6] + " " + maxTimeStamp[index4] + "¶a" + strArray1[index6];
+                        table[row_i][15] = dailyMax[row_i];
+                        table[row_i][16] = dayDates[maxDay_i] + " " + maxTimeStamp[row_i] + "¶a" + dayLinks[maxDay_i];
                     }
                 }
             }
-            return (headerCells: harmonicLimitsWeeklyTdd, data: strArray, complianceStatus: complianceStatus, complianceStatusesByDay: complianceStatusesByDay);
+            return (headerCells: harmonicLimitsWeeklyTdd, data: table, complianceStatus: complianceStatus, complianceStatusesByDay: complianceStatusesByDay);
         }
 
         /// <summary>
@@ -773,71 +773,71 @@ namespace SolmeTo.PowerQuality.Reporting.Html
           float[] p95Data = null)
         {
             int length = harData.Length;
-            int index1 = length - 1;
-            string[][] strArray = new string[length][];
-            int index2 = 0;
-            float num1 = float.MinValue;
-            int index3 = 0;
-            float num2 = float.MinValue;
-            for (int index4 = 0; index4 < index1; ++index4)
+            int total_i = length - 1;
+            string[][] table = new string[length][];
+            int maxOrder_i = 0;
+            float largestMax = float.MinValue;
+            int rangeOrder_i = 0;
+            float largestRange = float.MinValue;
+            for (int order_i = 0; order_i < total_i; ++order_i)
             {
-                (float avg, float num17, float max) = AppMath.GetStats(harData[index4]);
-                // This is the mean minus the second GetStats value. The order with the largest
-                // difference is returned as orderMax95.
-                float num18 = avg - num17;
-                if (avg > num1)
+                (float max, float min, float avg) = AppMath.GetStats(harData[order_i]);
+                // The range is the maximum minus the minimum. The order with the largest range is
+                // returned as orderMax95.
+                float range = max - min;
+                if (max > largestMax)
                 {
-                    num1 = avg;
-                    index2 = index4;
+                    largestMax = max;
+                    maxOrder_i = order_i;
                 }
-                if (num18 > num2)
+                if (range > largestRange)
                 {
-                    num2 = num18;
-                    index3 = index4;
+                    largestRange = range;
+                    rangeOrder_i = order_i;
                 }
-                // Rows have six cells when p95Data is given and five otherwise: label, second
-                // GetStats value, maximum, average, P99 and the optional P95, all in percent.
+                // Rows have six cells when p95Data is given and five otherwise: label, minimum,
+                // average, maximum, P99 and the optional P95, all in percent.
                 if (p95Data != null)
-                    strArray[index4] = new string[6]
+                    table[order_i] = new string[6]
                     {
-            "Order-" + (index4 + 2),
-            (num17 * 100f).ToString("F3"),
-            (max * 100f).ToString("F3"),
+            "Order-" + (order_i + 2),
+            (min * 100f).ToString("F3"),
             (avg * 100f).ToString("F3"),
-            (p99Data[index4] * 100f).ToString("F3"),
-            (p95Data[index4] * 100f).ToString("F3")
+            (max * 100f).ToString("F3"),
+            (p99Data[order_i] * 100f).ToString("F3"),
+            (p95Data[order_i] * 100f).ToString("F3")
                     };
                 else
-                    strArray[index4] = new string[5]
+                    table[order_i] = new string[5]
                     {
-            "Order-" + (index4 + 2),
-            (num17 * 100f).ToString("F3"),
-            (max * 100f).ToString("F3"),
+            "Order-" + (order_i + 2),
+            (min * 100f).ToString("F3"),
             (avg * 100f).ToString("F3"),
-            (p99Data[index4] * 100f).ToString("F3")
+            (max * 100f).ToString("F3"),
+            (p99Data[order_i] * 100f).ToString("F3")
                     };
             }
-            (float avg1, float num19, float max1) = AppMath.GetStats(harData[index1]);
+            (float totalMax, float totalMin, float totalAvg) = AppMath.GetStats(harData[total_i]);
             if (p95Data != null)
-                strArray[index1] = new string[6]
+                table[total_i] = new string[6]
                 {
           harTypeStr,
-          (num19 * 100f).ToString("F3"),
-          (max1 * 100f).ToString("F3"),
-          (avg1 * 100f).ToString("F3"),
-          (p99Data[index1] * 100f).ToString("F3"),
-          (p95Data[index1] * 100f).ToString("F3")
+          (totalMin * 100f).ToString("F3"),
+          (totalAvg * 100f).ToString("F3"),
+          (totalMax * 100f).ToString("F3"),
+          (p99Data[total_i] * 100f).ToString("F3"),
+          (p95Data[total_i] * 100f).ToString("F3")
                 };
             else
-                strArray[index1] = new string[5]
+                table[total_i] = new string[5]
                 {
           harTypeStr,
-          (num19 * 100f).ToString("F3"),
-          (max1 * 100f).ToString("F3"),
-          (avg1 * 100f).ToString("F3"),
-          (p99Data[index1] * 100f).ToString("F3")
+          (totalMin * 100f).ToString("F3"),
+          (totalAvg * 100f).ToString("F3"),
+          (totalMax * 100f).ToString("F3"),
+          (p99Data[total_i] * 100f).ToString("F3")
                 };
-            return (strData: strArray, orderMaxAvg: index2, maxAvg: num1, orderMax95: index3, max95: num2);
+            return (strData: table, orderMaxAvg: maxOrder_i, maxAvg: largestMax, orderMax95: rangeOrder_i, max95: largestRange);
         }
 
         /// <summary>
@@ -856,7 +856,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                 return 1;
             ReportParser reportParser = new ReportParser(input);
             // The scan stops after at most 2999 sections.
-            for (int index = 1; index < 3000; ++index)
+            for (int section_i = 1; section_i < 3000; ++section_i)
             {
                 if (!reportParser.NextSection())
                 {
