@@ -365,7 +365,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                 else
                     table[0][4] = "PASS";
                 table[0][5] = AppMath.GetTimeFrom1008Weekly(maxIndex, tStart).ToString("MM/dd/yyyy HH:mm");
-                (string[] p01Avg, string[] p02_95, string[] p04Max, string[] p03TimeStamp, int[] daySectionIndex) = HarReport.ProcessRepDataSetDailyIEEE2800OrCD(repDataSetCHD, sectionIndex);
+                (string[] dailyMax, string[] limit, string[] status, string[] maxTimeStamp, int[] maxDay) = HarReport.ProcessRepDataSetDailyIEEE2800OrCD(repDataSetCHD, sectionIndex);
                 string[] dayLinks = new string[7];
                 string[] dayDates = new string[7];
                 for (int day_i = 0; day_i < 7; ++day_i)
@@ -384,14 +384,14 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                     // This is the day number (0 to 6) whose page gave the worst value for this
                     // row, not a section index. At -1 no day gave a parsable row, and columns 6 to
                     // 9 stay empty.
-                    int worstDay_i = daySectionIndex[row_i];
+                    int worstDay_i = maxDay[row_i];
                     if (worstDay_i >= 0)
                     {
-                        table[row_i][6] = p01Avg[row_i];
-                        table[row_i][7] = p02_95[row_i];
-                        table[row_i][8] = p04Max[row_i];
+                        table[row_i][6] = dailyMax[row_i];
+                        table[row_i][7] = limit[row_i];
+                        table[row_i][8] = status[row_i];
                         // Any daily status whose first letter is not 'P' counts as a fail.
-                        if (p04Max[row_i][0] != 'P')
+                        if (status[row_i][0] != 'P')
                         {
                             complianceStatus[1] = "FAIL";
                             if (row_i == 0)
@@ -401,7 +401,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                         }
                         // The cell joins the day's date, a space, its time of maximum, the marker
                         // "¶a" and the relative path of that day's page.
-                        table[row_i][9] = dayDates[worstDay_i] + " " + p03TimeStamp[row_i] + "¶a" + dayLinks[worstDay_i];
+                        table[row_i][9] = dayDates[worstDay_i] + " " + maxTimeStamp[row_i] + "¶a" + dayLinks[worstDay_i];
                     }
                 }
                 return (headerCells: harmonicLimitsWeekly, data: table, complianceStatus: complianceStatus, complianceStatusesByDay: complianceStatusesByDay);
@@ -417,7 +417,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
         /// cells long, or whose cell 1 does not parse, are ignored. Because of &gt;=, ties go to
         /// the later day.
         /// </summary>
-        private static (string[] p01_avg, string[] p02_95, string[] p04_max, string[] p03_timeStamp, int[] sectionIndex) ProcessRepDataSetDailyIEEE2800OrCD(
+        private static (string[] dailyMax, string[] limit, string[] status, string[] maxTimeStamp, int[] maxDay) ProcessRepDataSetDailyIEEE2800OrCD(
           HarReportData[] repDataSetCHD,
           int[] sectionIndex)
         {
@@ -766,7 +766,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
         /// p95Data when given, must be at least as long. Returned order positions are harData
         /// indexes and stay 0 if no element beats float.MinValue.
         /// </summary>
-        public static (string[][] strData, int orderMaxAvg, float maxAvg, int orderMax95, float max95) ProcessHarDataVSTHD_STHW(
+        public static (string[][] strData, int orderMax, float largestMax, int orderRange, float largestRange) ProcessHarDataVSTHD_STHW(
           float[][] harData,
           float[] p99Data,
           string harTypeStr,
@@ -783,7 +783,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
             {
                 (float max, float min, float avg) = AppMath.GetStats(harData[order_i]);
                 // The range is the maximum minus the minimum. The order with the largest range is
-                // returned as orderMax95.
+                // returned as orderRange.
                 float range = max - min;
                 if (max > largestMax)
                 {
@@ -837,7 +837,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
           (totalMax * 100f).ToString("F3"),
           (p99Data[total_i] * 100f).ToString("F3")
                 };
-            return (strData: table, orderMaxAvg: maxOrder_i, maxAvg: largestMax, orderMax95: rangeOrder_i, max95: largestRange);
+            return (strData: table, orderMax: maxOrder_i, largestMax: largestMax, orderRange: rangeOrder_i, largestRange: largestRange);
         }
 
         /// <summary>
