@@ -254,7 +254,7 @@ namespace ValviTor
         public uint SerNMinStop = 0;
         public uint SerNMinRestore = 0;
         public bool IsSerOnly = false;
-        public float EvDebounce = (float)4.0;
+        public float EvDebounce = 4.0f;
         public bool EvNoMiss = false;
         public long prefault = 100, postfault = 100, fault_limit = 500;
         public uint SampRate = 4800;

@@ -372,7 +372,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                 {
                     // Day 0 is tStart, the date passed in as tLastSunday, and days 1 to 6 follow
                     // it.
-                    DateTime dayDate = tStart.AddDays((double)day_i);
+                    DateTime dayDate = tStart.AddDays(day_i);
                     dayDates[day_i] = dayDate.ToString("MM/dd/yyyy");
                     // Links to the daily page named yyyyMMdd, "R", the recorder id string and
                     // "DailyHarCompliance.html". The "../Daily/" prefix only resolves if the
@@ -589,7 +589,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
                 string[] dayDates = new string[7];
                 for (int day_i = 0; day_i < 7; ++day_i)
                 {
-                    DateTime dayDate = tStart.AddDays((double)day_i);
+                    DateTime dayDate = tStart.AddDays(day_i);
                     dayDates[day_i] = dayDate.ToString("MM/dd/yyyy");
                     dayLinks[day_i] = "../Daily/" + dayDate.ToString("yyyyMMdd") + "R" + Share.RecIdStr + "DailyHarCompliance.html";
                 }
@@ -728,7 +728,7 @@ namespace SolmeTo.PowerQuality.Reporting.Html
             string[] dayDates = new string[7];
             for (int day_i = 0; day_i < 7; ++day_i)
             {
-                DateTime dayDate = tStart.AddDays((double)day_i);
+                DateTime dayDate = tStart.AddDays(day_i);
                 dayDates[day_i] = dayDate.ToString("MM/dd/yyyy");
                 dayLinks[day_i] = "../Daily/" + dayDate.ToString("yyyyMMdd") + "R" + Share.RecIdStr + "DailyHarCompliance.html";
             }
