@@ -120,18 +120,18 @@ namespace AppDSP_PC
     /// </summary>
     public enum ENUM_DSP_LED : uint
     {
-        DSP_LED_SOE_REC = (uint)0x00000010,
-        DSP_LED_CONT_REC = (uint)0x00000020,
-        DSP_LED_TRANS_REC = (uint)0x00000040,
-        DSP_LED_PRINTER_ERR = (uint)0x00000080,
-        DSP_LED_CHASSIS_COMM_ERR = (uint)0x00000100,
-        DSP_LED_MASTER_COMM_ERR = (uint)0x00000200,
-        DSP_LED_DISKFULL = (uint)0x00000400,
-        DSP_LED_SYNC_LOSS = (uint)0x00000800,
-        DSP_LED_OFFLINE = (uint)0x00001000,
-        DSP_LED_1PPS = (uint)0x00002000,
-        DSP_LED_ONLINE = (uint)0x00004000,
-        DSP_LED_POWER = (uint)0x00008000
+        DSP_LED_SOE_REC = 0x00000010,
+        DSP_LED_CONT_REC = 0x00000020,
+        DSP_LED_TRANS_REC = 0x00000040,
+        DSP_LED_PRINTER_ERR = 0x00000080,
+        DSP_LED_CHASSIS_COMM_ERR = 0x00000100,
+        DSP_LED_MASTER_COMM_ERR = 0x00000200,
+        DSP_LED_DISKFULL = 0x00000400,
+        DSP_LED_SYNC_LOSS = 0x00000800,
+        DSP_LED_OFFLINE = 0x00001000,
+        DSP_LED_1PPS = 0x00002000,
+        DSP_LED_ONLINE = 0x00004000,
+        DSP_LED_POWER = 0x00008000
     }
 
     /// <summary>
@@ -140,14 +140,14 @@ namespace AppDSP_PC
     public enum ENUM_DSP_ALARM : uint
     {
         DSP_ALARM_NONE = 0,
-        DSP_ALARM1 = (uint)0x00010000,
-        DSP_ALARM2 = (uint)0x00020000,
-        DSP_ALARM3 = (uint)0x00040000,
-        DSP_ALARM4 = (uint)0x00080000,
-        DSP_ALARM5 = (uint)0x00100000,
-        DSP_ALARM6 = (uint)0x00200000,
-        DSP_ALARM7 = (uint)0x00400000,
-        DSP_ALARM8 = (uint)0x00800000
+        DSP_ALARM1 = 0x00010000,
+        DSP_ALARM2 = 0x00020000,
+        DSP_ALARM3 = 0x00040000,
+        DSP_ALARM4 = 0x00080000,
+        DSP_ALARM5 = 0x00100000,
+        DSP_ALARM6 = 0x00200000,
+        DSP_ALARM7 = 0x00400000,
+        DSP_ALARM8 = 0x00800000
     };
 
     // Check out dsp_global.h at DSP side for details.
