@@ -197,8 +197,7 @@ namespace ElvoVo
                 {
                     continue; // Skip flagged values
                 }
-                float num = data[i];
-                heap.Add(num);
+                heap.Add(data[i]);
             }
 
             return heap.Peek();
@@ -233,8 +232,7 @@ namespace ElvoVo
                 {
                     continue; // Skip flagged values
                 }
-                float num = data[i];
-                heap.Add(num);
+                heap.Add(data[i]);
             }
             peekV = heap.Peek(); // min
             // Is NaN when fewer than two values were kept, which makes the result NaN.
@@ -257,13 +255,13 @@ namespace ElvoVo
             max = defaultValue;
             max_i = -1;
             int n = data.Length;
-            int num = 0; // within limit count
+            int withinLimitCount = 0;
 
             for (int i = 0; i < n; i++)
             {
                 if (flags[i])
                 {
-                    num++; // Count flagged values as within limit
+                    withinLimitCount++; // Count flagged values as within limit
                     continue; // Skip flagged values
                 }
                 float temp = data[i];
@@ -274,12 +272,12 @@ namespace ElvoVo
                 }
                 if (data[i] <= limit)
                 {
-                    num++;
+                    withinLimitCount++;
                 }
             }
 
             // For 100 samples with 95 within limit or flagged, the result is 95.0.
-            return (float)num / (float)n * 100.0f;
+            return (float)withinLimitCount / n * 100.0f;
         }
 
         /// <summary>
@@ -289,7 +287,7 @@ namespace ElvoVo
         public static float PercentWithinLimitWithFlag(float[] data, float limit, bool[] flags)
         {
             int n = data.Length;
-            int num = 0; // within limit count
+            int withinLimitCount = 0;
             for (int i = 0; i < n; i++)
             {
                 if (flags[i])
@@ -298,10 +296,10 @@ namespace ElvoVo
                 }
                 if (data[i] <= limit)
                 {
-                    num++;
+                    withinLimitCount++;
                 }
             }
-            return (float)num / (float)n * 100.0f;
+            return (float)withinLimitCount / n * 100.0f;
         }
         /// <summary>
         /// Index 1201 is 3603 s, so it gives "01:00:03". An index out of range gives "00:00:00".
