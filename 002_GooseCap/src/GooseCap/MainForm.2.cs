@@ -605,16 +605,16 @@ namespace GooseCap
         {
             try
             {
-                string str0 = "This will stop the capture." + Environment.NewLine +
+                string msg = "This will stop the capture." + Environment.NewLine +
                               "Any GOOSE messages recieved thereafter will not be recorded.";
-                string str1 = "Stop GOOSE capture?";
+                string title = "Stop GOOSE capture?";
                 DialogResult rslt;
                 // CLOS and INIT requests stop without a prompt, because no user is there to
                 // answer.
                 if (GcmdName == ENUM_GCMD.CLOS || GcmdName == ENUM_GCMD.INIT)
                     rslt = DialogResult.Yes;
                 else
-                    rslt = MessageBox.Show(str0, str1, MessageBoxButtons.YesNo, MessageBoxIcon.None, MessageBoxDefaultButton.Button2);
+                    rslt = MessageBox.Show(msg, title, MessageBoxButtons.YesNo, MessageBoxIcon.None, MessageBoxDefaultButton.Button2);
                 if (rslt == DialogResult.No)
                 {
                     ElmeVo.Share.WriteLine("Capture stop cancelled, capture continuing...", false, false);
