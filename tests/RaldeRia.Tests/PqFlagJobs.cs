@@ -9,7 +9,7 @@ using Xunit;
 /// <summary>
 /// The PQ flag jobs on recorder files written here in the formats PqFlag and PostProcessFaults
 /// read. Raw flag rows are "HHmmss.ffffff,time code,A#,sync,state,"desc"", recorder rows
-/// "HHmmss.ffffff,Rec,-,-,Start|Stop", RVC rows "A#,start,end,time code,sync,record". The
+/// "HHmmss.ffffff,time code,Rec,-,Start|Stop", RVC rows "A#,start,end,time code,sync,record". The
 /// sample PAR flags A1-A3 (Bus VA-VC), line group L1 and has its RVC trigger (T5) on A1.
 /// </summary>
 public class PqFlagJobs : IDisposable
@@ -28,7 +28,7 @@ public class PqFlagJobs : IDisposable
     {
         string[] w = s.Split(' ');
         string time = w[0].Contains(".") ? w[0].PadRight(13, '0') : w[0] + ".000000";
-        if (w[1] == "Rec") return $"{time},Rec,-,-,{w[2]}";
+        if (w[1] == "Rec") return $"{time},-5,Rec,-,{w[2]}";
         string desc = new[] { "Bus VA", "Bus VB", "Bus VC" }[w[1][1] - '1'];
         return $"{time},-5,{w[1]},{(w.Length > 3 ? w[3] : "S")},{w[2]},\"{desc}\"";
     }
@@ -106,7 +106,7 @@ public class PqFlagJobs : IDisposable
             "010000.000000,-5,A2,U,D,\"Bus VB\"", "010000.000000,-5,A3,S,D,\"Bus VC\"",
             "010002.500000,-5,A1,S,N,\"Bus VA\"", "010002.500000,-5,A2,S,N,\"Bus VB\"",
             "010002.500000,-5,A3,S,N,\"Bus VC\"", "010002.500000,-5,L1,S,N,\"Line 1\"",
-            "100000.000000,,Rec,-,Stop", "100500.000000,,Rec,-,Start",
+            "100000.000000,-5,Rec,-,Stop", "100500.000000,-5,Rec,-,Start",
             "120000.000000,-5,A1,S,R,\"Bus VA\"", "120000.000000,-5,L1,S,R,\"Line 1\"",
             "120000.050000,-5,A1,S,N,\"Bus VA\"", "120000.050000,-5,L1,S,N,\"Line 1\"",
             "235900.000000,-5,A2,S,d,\"Bus VB\"", "235900.000000,-5,L1,S,d,\"Line 1\"",
@@ -135,7 +135,7 @@ public class PqFlagJobs : IDisposable
         Assert.Equal(new[] { "A1,\"Bus VA\",1,0,0,1", "A2,\"Bus VB\",0,1,0,0", "A3,\"Bus VC\",0,0,0,0", "L1,\"Line 1\",1,1,0,1" },
                      sum.Skip(3).Take(4));
         Assert.Contains("A2,\"Bus VB\",12/10/2026,09:00:00.000000,-5,12/10/2026,09:00:03.000000,-5,S,S", sum);
-        Assert.Equal("Rec,,12/10/2026,14:00:00.000000,,12/10/2026,15:00:00.000000,,-,Stop", sum.Last());
+        Assert.Equal("Rec,,12/10/2026,14:00:00.000000,-5,12/10/2026,15:00:00.000000,-5,-,Stop", sum.Last());
     }
 
     [Fact]
@@ -158,7 +158,7 @@ public class PqFlagJobs : IDisposable
             "Channel,Desc,Start_Date,Start_Time,Start_Local_Time_Code,End_Date,End_Time,End_Local_Time_Code,Sync,State",
             "A1,\"Bus VA\",12/09/2026,01:00:00.000000,-5,12/09/2026,01:05:00.000000,-5,S,I",
             "A1,\"Bus VA\",12/10/2026,02:00:00.000000,-5,12/10/2026,02:00:01.000000,-5,S,S",
-            "Rec,,12/09/2026,12:00:00.000000,,12/10/2026,00:00:00.000000,,-,Stop" }, File.ReadAllLines(path));
+            "Rec,,12/09/2026,12:00:00.000000,-5,12/10/2026,00:00:00.000000,-5,-,Stop" }, File.ReadAllLines(path));
     }
 
     [Fact]
@@ -233,6 +233,8 @@ public class PqFlagJobs : IDisposable
                 new[] { "010000.000000 S", "010001.000000 N" })]                       // so does a swell, saved at once; the RVC's end ends it
     [InlineData(new string[0], new[] { "A1,010000.000000,010010.000000,-5,S,F1", "A1,010005.000000,010020.000000,-5,S,F2" },
                 new[] { "010000.000000 R", "010020.000000 N" })]                       // overlapping RVC rows join
+    [InlineData(new string[0], new[] { "A1,010010.000000,010020.000000,-5,S,F1", "A1,010005.000000,010015.000000,-5,S,F2" },
+                new[] { "010005.000000 R", "010020.000000 N" })]                       // so do they when the later row starts first
     [InlineData(new[] { "010000 A1 I", "010001 A1 D", "010002 A1 N" }, new string[0],
                 new[] { "010000.000000 I", "010002.000000 N" })]                       // a dip after an interruption is dropped
     public void FlagStateChanges(string[] raw, string[] rvc, string[] expectedA1)

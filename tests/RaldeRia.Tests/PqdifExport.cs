@@ -218,7 +218,8 @@ public class PqdifExport : IDisposable
             "T9=\"THD Feeder IC\",5,7,1,0,5,0,0,0.01,0,9.5,5,1,0,13.8,1,2,3,4,5,120,132,108",
             "T10=\"3ph W\",0,11,1,0,5,0,0,0.01,0,9.5,5,1,0,13.8,1,2,3,4,5,120,132,108",
             "T11=\"Zero seq\",0,3,1,0,5,0,0,0.01,0,9.5,5,1,0,13.8,1,2,3,4,5,120,132,108",
-            "T12=\"Imbalance\",0,15,1,0,5,0,0,0.01,0,9.5,5,1,0,13.8,1,2,3,4,5,120,132,108");
+            "T12=\"Imbalance\",0,15,1,0,5,0,0,0.01,0,9.5,5,1,0,13.8,1,2,3,4,5,120,132,108",
+            "T13=\"Var Bus VA\",0,9,1,0,5,0,0,0.01,0,9.5,5,1,0,13.8,1,2,3,4,5,120,132,108");
         Trend3s();
 
         env.Service().ConvertPqdif(new MainService.CPqDateTime(Tuesday));
@@ -239,7 +240,8 @@ public class PqdifExport : IDisposable
         Assert.Equal("Total Power Watts P 0.15625", Channel(9));
         Assert.Equal("ZeroSequence Voltage Volts SZero 0.171875", Channel(10));
         Assert.Equal("NegativeSequence Voltage Percent S2S1 18.75", Channel(11)); // x100
-        Assert.Equal("None None None None 0.203125", Channel(12));          // no process
+        Assert.Equal("AN Power Vars Q 0.203125", Channel(12));
+        Assert.Equal("None None None None 0.21875", Channel(13));           // no process
     }
 
     [Theory]

@@ -1321,8 +1321,8 @@ namespace RaldeRia.Services
                                                 string channelNameStr = Par.Rec.a[t.ach_i[0]].phase;
                                                 phase = ComtradeToPqdifConverter.GetGsfPqdifPhase(channelNameStr, out _);
                                                 quantityMeasured = QuantityMeasured.Power;
-                                                quantityUnits = QuantityUnits.None;
-                                                quantityCharacteristicID = QuantityCharacteristic.PF;
+                                                quantityUnits = QuantityUnits.Vars;
+                                                quantityCharacteristicID = QuantityCharacteristic.Q;
                                             }
                                             break;
                                         case ENUM_DSP_PROC.DSP_PROC_3PH_VR:
@@ -2124,7 +2124,7 @@ namespace RaldeRia.Services
                                     // leaves them "-".
                                     if (arr.Length == 5)
                                     {
-                                        // ["2025-01-01 00:06:04.579", "Order-17", "3.773", "Order-17", "3.764"],
+                                        // ["THD", "0.512", "1.104", "3.773", "3.764"]: the total row's min, avg, max and 99th
                                         string order = arr[0];
                                         if (string.IsNullOrEmpty(harTypeStr)) harTypeStr = HarReport.HarmonicTypeStr[(int)HarReport.GetHarmonicType(order)];
                                         string tdxMax = arr[3];

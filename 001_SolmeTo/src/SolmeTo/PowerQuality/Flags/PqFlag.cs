@@ -842,7 +842,7 @@ namespace SolmeTo.PowerQuality.Flags
                     int localTimeCode = Share.ParseTimeCode(words[1]);
                     string channelStr;
 
-                    if (words[1] == "Rec")   // Rec start or stop, which has different format than the rest of RawFlg lines
+                    if (words[2] == "Rec")   // Rec start or stop, which has different format than the rest of RawFlg lines
                     {
                         RecState recState = (words[4] == "Start" ? RecState.Start : RecState.Stop);
                         RawFlagBuffer.Add(new PqPoint(new RecStatePoint(time, localTimeCode, recState)));
@@ -1095,6 +1095,7 @@ namespace SolmeTo.PowerQuality.Flags
             if (iIns == 0)
             {
                 RawRvcBuffer.Insert(0, pStart);
+                iEnd++;
                 pos = 1;
             }
             else
